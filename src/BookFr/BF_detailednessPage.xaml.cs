@@ -1,0 +1,45 @@
+using System;
+using System.Net;
+using System.Windows;
+using System.Windows.Controls;
+using Microsoft.Phone.Controls;
+using System.Windows.Ink;
+using System.Windows.Media.Animation;
+using Newtonsoft.Json;
+using Microsoft.Phone.Shell;
+
+namespace text2.BookFr
+{
+    public partial class BF_detailednessPage : PhoneApplicationPage
+    {
+        public BF_detailednessPage()
+        {
+            InitializeComponent();
+        }
+
+        private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
+        {
+            WebClient wb = new WebClient();
+            WebHeaderCollection wcollction = new WebHeaderCollection();
+
+            wcollction[HttpRequestHeader.UserAgent] = "YOUR_APP_ID";
+
+
+            wb.Headers = wcollction;
+
+            // The handler is attached before the request starts, so the completion cannot fire
+            // unobserved.
+            wb.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wb_detailed_DownloadStringCompleted);
+
+            // App.bookdetail is filled by the hot book list before navigating here; with id 0 no
+            // request is made.
+            if(App.bookdetail.id!=0)
+            wb.DownloadStringAsync(new Uri("http://api.shupeng.com/book?id=" + App.bookdetail.id));
+
+        }
+        private void wb_detailed_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
+        {
+            BookDetail Obookdetial = (BookDetail)JsonConvert.DeserializeObject(e.Result, typeof(BookDetail));
+        }
+    }
+}
