@@ -17,7 +17,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Media;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-using FileImport;
 
 namespace text2
 {

@@ -5,7 +5,7 @@ using System.Windows;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using Coding4Fun.Phone.Controls;
-using text2.Resources;
+using System.Net;
 using System.IO.IsolatedStorage;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;

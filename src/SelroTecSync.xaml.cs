@@ -13,6 +13,7 @@ using System.Windows.Navigation;
 using System.Windows.Media.Imaging;
 using System.IO;
 using System.IO.IsolatedStorage;
+using WinP_Test.Classess;
 
 namespace text2
 {

@@ -73,17 +73,22 @@ namespace text2
                     socketEventArg.RemoteEndPoint = _socket.RemoteEndPoint;
                     socketEventArg.UserToken = null;
 
-                    socketEventArg.Completed += (s, e) =>
+                    EventHandler<SocketAsyncEventArgs> completed = (s, e) =>
                     {
                         response = e.SocketError.ToString();
                         _clientDone.Set();
                     };
+                    socketEventArg.Completed += completed;
 
                     byte[] payload = Encoding.UTF8.GetBytes(data);
                     socketEventArg.SetBuffer(payload, 0, payload.Length);
 
                     _clientDone.Reset();
-                    _socket.SendAsync(socketEventArg);
+                    // SendAsync returns false when it finished at once, and Completed is not raised then.
+                    if (!_socket.SendAsync(socketEventArg))
+                    {
+                        completed(_socket, socketEventArg);
+                    }
                     _clientDone.WaitOne(TIMEOUT_MILLISECONDS);
                 }
                 else
@@ -116,7 +121,7 @@ namespace text2
                 {
                     return "连接超时，请重新连接";
                 }
-                socketEventArg.Completed += (s, e) =>
+                EventHandler<SocketAsyncEventArgs> completed = (s, e) =>
                 {
                     if (e.SocketError == SocketError.Success)
                     {
@@ -167,7 +172,10 @@ namespace text2
                                     else if(text.Contains("删除文件"))
                                     {
                                         var name = text.Substring(5);
-                                        Send("删除成功" + name);
+                                        if (Delete(name))
+                                        {
+                                            Send("删除成功" + name);
+                                        }
                                     }
                                 }
                             }
@@ -235,9 +243,14 @@ namespace text2
                     }
                     _clientDone.Set();
                 };
+                socketEventArg.Completed += completed;
 
                 _clientDone.Reset();
-                _socket.ReceiveAsync(socketEventArg);
+                // ReceiveAsync returns false when data was waiting, and Completed is not raised then.
+                if (!_socket.ReceiveAsync(socketEventArg))
+                {
+                    completed(_socket, socketEventArg);
+                }
                 _clientDone.WaitOne(TIMEOUT_MILLISECONDS);
             }
             else

@@ -10,7 +10,6 @@ using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
 using System.IO.IsolatedStorage;
 using Microsoft.Phone.Tasks;
-using text;
 namespace text2
 {
     public partial class Setting : PhoneApplicationPage

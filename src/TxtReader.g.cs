@@ -8,7 +8,6 @@
 // </auto-generated>
 //------------------------------------------------------------------------------
 
-using BookRoomNET;
 using Coding4Fun.Phone.Controls;
 using Microsoft.Phone;
 using Microsoft.Phone.Controls;

@@ -17,7 +17,6 @@ using System.Text;
 using System.Windows.Media.Imaging;
 using System.Windows.Controls.Primitives;
 using Coding4Fun.Phone.Controls;
-using BookRoomNET;
 using Microsoft.Phone.Shell;
 using System.Windows.Threading;
 
@@ -1498,21 +1497,6 @@ namespace text2
             _progressIndicator.IsVisible = true;
         }
 
-    }
-    /******************************************************************************************/
-    class SettingStates
-    {
-        /// <summary>
-        /// Stored under "SettingALLBook" for all books. Zero FontSize or lineH and a zero FontColor
-        /// mean unset; Dlight is the canvas opacity.
-        /// </summary>
-        public bool Moonmode = false;
-        public bool Underline = false;
-        public Color FontColor;
-        public string BK_Path;
-        public double FontSize;
-        public double lineH;
-        public double Dlight;
     }
    
 }

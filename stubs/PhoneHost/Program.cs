@@ -1,0 +1,423 @@
+// Stand-in for the phone's shell: it starts text2 as the phone does (the app's folder is the current
+// directory, App.xaml loads, Launching is raised, the root frame opens the manifest's page), then
+// takes typed touches, one command a line, and after each prints the screen. See README.md.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Windows.Threading;
+using System.Xml.Linq;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Net.NetworkInformation;
+using Microsoft.Phone.Shell;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input.Touch;
+
+namespace PhoneHost
+{
+    public static class Program
+    {
+        const int QuietMs = 300;
+        static readonly Dispatcher dispatcher = Deployment.Current.Dispatcher;
+        static bool ended;
+
+        public static int Main(string[] args)
+        {
+            Console.OutputEncoding = Encoding.UTF8;
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            DeviceNetworkInformation.IsNetworkAvailable = !args.Contains("--offline");
+            dispatcher.Attach();
+            try
+            {
+                dispatcher.BeginInvoke(Start);
+                Settle();
+                Print();
+                string line;
+                while (!ended && (line = Console.ReadLine()) != null)
+                {
+                    line = line.Trim();
+                    if (line.Length == 0 || line.StartsWith("#"))
+                    {
+                        continue;
+                    }
+                    Console.WriteLine("> " + line);
+                    string[] words = line.Split(' ');
+                    dispatcher.BeginInvoke(() => Execute(words[0], words.Skip(1).ToArray()));
+                    Settle();
+                    if (!ended)
+                    {
+                        Print();
+                    }
+                }
+                if (!ended)
+                {
+                    Quit();
+                }
+                return 0;
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("The app ended on an unhandled exception: " + ex);
+                return 1;
+            }
+        }
+
+        /// <summary>Creates App, raises Launching and opens the manifest's first page.</summary>
+        static void Start()
+        {
+            Assembly app = Assembly.Load("text2");
+            Activator.CreateInstance(app.GetTypes().First(t => typeof(Application).IsAssignableFrom(t)));
+            PhoneApplicationService.Current.Launch();
+            XDocument manifest;
+            using (Stream s = app.GetManifestResourceStream("Properties/WMAppManifest.xml"))
+            {
+                manifest = XDocument.Load(s);
+            }
+            string page = manifest.Descendants("DefaultTask").First().Attribute("NavigationPage").Value;
+            PhoneApplicationFrame.Root.Navigate(new Uri("/" + page, UriKind.Relative));
+        }
+
+        /// <summary>Runs the queued work until the queue stays empty for a moment.</summary>
+        static void Settle()
+        {
+            while (!ended && dispatcher.RunOne(QuietMs))
+            {
+            }
+        }
+
+        static void Quit()
+        {
+            PhoneApplicationService.Current.Close();
+            IsolatedStorageSettings.ApplicationSettings.Save();
+            ended = true;
+            Console.WriteLine("The app has closed.");
+        }
+
+        static PhoneApplicationPage Page { get { return (PhoneApplicationPage)PhoneApplicationFrame.Root.Content; } }
+
+        static void Execute(string command, string[] a)
+        {
+            switch (command)
+            {
+                case "show":
+                    break;
+                case "tap":
+                    Tap(Find(a[0]), a.Length > 2 ? new Point(Number(a[1]), Number(a[2])) : new Point(240, 400));
+                    break;
+                case "hold":
+                    Press(Hit(Find(a[0])), "Hold");
+                    break;
+                case "select":
+                    ((Selector)Find(a[0])).SelectedIndex = int.Parse(a[1]);
+                    break;
+                case "menu":
+                    Menu(a);
+                    break;
+                case "type":
+                    TextBox box = (TextBox)Find(a[0]);
+                    box.RaiseRouted("GotFocus", new RoutedEventArgs());
+                    box.Text = string.Join(" ", a.Skip(1));
+                    break;
+                case "slide":
+                    RangeBase slider = (RangeBase)Find(a[0]);
+                    slider.Value = Number(a[1]);
+                    slider.RaiseRouted("MouseMove", new MouseEventArgs());
+                    slider.RaiseRouted("ManipulationCompleted", new ManipulationCompletedEventArgs());
+                    slider.RaiseRouted("MouseLeftButtonUp", new MouseButtonEventArgs());
+                    break;
+                case "scroll":
+                    ((ListBox)Find(a[0])).VerticalBar.Value = Number(a[1]);
+                    break;
+                case "flick":
+                    TouchPanel.Queue(GestureType.Flick, new Vector2((float)Number(a[1]), (float)Number(a[2])));
+                    Hit(Find(a[0])).RaiseRouted("ManipulationCompleted", new ManipulationCompletedEventArgs());
+                    break;
+                case "drag":
+                    Drag(Find(a[0]), new Point(Number(a[1]), Number(a[2])));
+                    break;
+                case "pinch":
+                    Pinch(Number(a[1]));
+                    Hit(Find(a[0])).RaiseRouted("ManipulationCompleted", new ManipulationCompletedEventArgs());
+                    break;
+                case "appbar":
+                    AppBar(string.Join(" ", a));
+                    break;
+                case "back":
+                    if (!Page.BackKey())
+                    {
+                        if (PhoneApplicationFrame.Root.BackStack.Count > 0)
+                        {
+                            PhoneApplicationFrame.Root.GoBack();
+                        }
+                        else
+                        {
+                            Quit();
+                        }
+                    }
+                    break;
+                case "open":
+                    PhoneApplicationFrame.Root.Navigate(new Uri(a[0], UriKind.Relative));
+                    break;
+                case "answer":
+                    MessageBox.Answers.Enqueue(a[0] == "cancel" ? MessageBoxResult.Cancel : MessageBoxResult.OK);
+                    break;
+                case "wait":
+                    DateTime until = DateTime.UtcNow.AddMilliseconds(Number(a[0]));
+                    while (DateTime.UtcNow < until && !ended)
+                    {
+                        dispatcher.RunOne((int)Math.Max(1, (until - DateTime.UtcNow).TotalMilliseconds));
+                    }
+                    break;
+                case "quit":
+                    Quit();
+                    break;
+                default:
+                    Console.WriteLine("Unknown command " + command);
+                    break;
+            }
+        }
+
+        static double Number(string s) { return double.Parse(s, CultureInfo.InvariantCulture); }
+
+        static void Press(UIElement target, string gesture)
+        {
+            target.RaiseRouted("MouseLeftButtonDown", new MouseButtonEventArgs());
+            target.RaiseRouted(gesture, new GestureEventArgs());
+            target.RaiseRouted("MouseLeftButtonUp", new MouseButtonEventArgs());
+        }
+
+        /// <summary>The element under the finger: the innermost shown element at the start of the one named.</summary>
+        static FrameworkElement Hit(FrameworkElement e)
+        {
+            FrameworkElement inner = e.VisualChildren.OfType<FrameworkElement>().FirstOrDefault(Shown);
+            return inner == null ? e : Hit(inner);
+        }
+
+        static void Tap(FrameworkElement target, Point at)
+        {
+            FrameworkElement hit = Hit(target);
+            hit.RaiseRouted("MouseLeftButtonDown", new MouseButtonEventArgs());
+            hit.RaiseRouted("MouseLeftButtonUp", new MouseButtonEventArgs());
+            hit.RaiseRouted("Tap", new GestureEventArgs { Position = at });
+            ToggleButton toggle = target as ToggleButton;
+            if (toggle != null)
+            {
+                toggle.IsChecked = toggle is RadioButton || toggle.IsChecked != true;
+            }
+            if (target is ButtonBase)
+            {
+                target.Raise("Click", new RoutedEventArgs { OriginalSource = target });
+            }
+        }
+
+        /// <summary>Holds the element (or the list's item) to open its context menu, then chooses the entry.</summary>
+        static void Menu(string[] a)
+        {
+            FrameworkElement target = Find(a[0]);
+            string header = a[a.Length - 1];
+            if (a.Length > 2)
+            {
+                target = (FrameworkElement)((ItemsControl)target).ItemContainerGenerator.ContainerFromIndex(int.Parse(a[1]));
+            }
+            FrameworkElement owner = Walk(target).FirstOrDefault(e => e.Attached.ContainsKey("ContextMenuService.ContextMenu"));
+            if (owner == null)
+            {
+                throw new InvalidOperationException(a[0] + " has no context menu");
+            }
+            Press(owner, "Hold");
+            ContextMenu menu = (ContextMenu)owner.Attached["ContextMenuService.ContextMenu"];
+            MenuItem item = menu.Items.OfType<MenuItem>().First(m => (m.Header as string) == header);
+            item.Raise("Click", new RoutedEventArgs { OriginalSource = item });
+        }
+
+        static void Drag(FrameworkElement target, Point by)
+        {
+            target = Hit(target);
+            target.RaiseRouted("MouseLeftButtonDown", new MouseButtonEventArgs());
+            target.RaiseRouted("ManipulationDelta", new ManipulationDeltaEventArgs { DeltaManipulation = new ManipulationDelta { Translation = by } });
+            for (DependencyObject o = target; o != null; o = (o as FrameworkElement)?.Parent)
+            {
+                object listener;
+                if (o.Attached.TryGetValue("GestureService.GestureListener", out listener))
+                {
+                    ((GestureListener)listener).Raise("DragDelta", new DragDeltaGestureEventArgs());
+                    ((GestureListener)listener).Raise("DragCompleted", new DragCompletedGestureEventArgs());
+                    break;
+                }
+            }
+            target.RaiseRouted("ManipulationCompleted", new ManipulationCompletedEventArgs());
+            target.RaiseRouted("MouseLeftButtonUp", new MouseButtonEventArgs());
+        }
+
+        /// <summary>Two fingers go down 200 apart and move to 200 times the factor apart.</summary>
+        static void Pinch(double factor)
+        {
+            foreach (var frame in new[] { Tuple.Create(TouchAction.Down, 100.0), Tuple.Create(TouchAction.Move, 100 * factor) })
+            {
+                var e = new TouchFrameEventArgs();
+                e.Points.Add(new TouchPoint { Action = frame.Item1, Position = new Point(240 - frame.Item2, 400) });
+                e.Points.Add(new TouchPoint { Action = frame.Item1, Position = new Point(240 + frame.Item2, 400) });
+                Touch.Report(e);
+            }
+        }
+
+        static void AppBar(string text)
+        {
+            IApplicationBar bar = Page.ApplicationBar;
+            if (bar == null || !bar.IsVisible)
+            {
+                throw new InvalidOperationException("The application bar is not shown");
+            }
+            bar.Buttons.Cast<ApplicationBarMenuItem>().Concat(bar.MenuItems.Cast<ApplicationBarMenuItem>()).First(b => b.Text == text).OnClick();
+        }
+
+        /// <summary>The shown element with that x:Name or text, open popups first; then any element of that name.</summary>
+        static FrameworkElement Find(string name)
+        {
+            List<FrameworkElement> all = Popup.Open.AsEnumerable().Reverse().Select(p => p.Child).Concat(new[] { Page })
+                .OfType<FrameworkElement>().SelectMany(Walk).ToList();
+            FrameworkElement found = all.FirstOrDefault(e => Shown(e) && (e.Name == name || Text(e) == name))
+                ?? all.FirstOrDefault(e => e.Name == name);
+            if (found == null)
+            {
+                throw new InvalidOperationException("Nothing named or showing " + name);
+            }
+            return found;
+        }
+
+        static IEnumerable<FrameworkElement> Walk(FrameworkElement root)
+        {
+            yield return root;
+            foreach (FrameworkElement child in root.VisualChildren.OfType<FrameworkElement>())
+            {
+                foreach (FrameworkElement e in Walk(child))
+                {
+                    yield return e;
+                }
+            }
+        }
+
+        static bool Shown(FrameworkElement e)
+        {
+            for (DependencyObject o = e; o != null; o = (o as FrameworkElement)?.Parent)
+            {
+                UIElement u = o as UIElement;
+                if (u != null && (u.Visibility != Visibility.Visible || u.Opacity <= 0))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>What the element shows as text, or null.</summary>
+        static string Text(FrameworkElement e)
+        {
+            if (e is TextBlock) return ((TextBlock)e).Text;
+            if (e is TextBox) return ((TextBox)e).Text;
+            if (e is HubTile) return ((HubTile)e).Title;
+            if (e is PanoramaItem) return ((PanoramaItem)e).Header as string;
+            if (e is PivotItem) return ((PivotItem)e).Header as string;
+            if (e is ContentControl && !(((ContentControl)e).Content is UIElement)) return ((ContentControl)e).Content?.ToString();
+            return null;
+        }
+
+        static void Print()
+        {
+            Page page = Page;
+            Console.WriteLine("== " + page.Source.OriginalString);
+            Print(page);
+            foreach (Popup popup in Popup.Open.ToList())
+            {
+                Console.WriteLine("-- popup " + (popup.Child?.GetType().Name ?? ""));
+                if (popup.Child is FrameworkElement)
+                {
+                    Print((FrameworkElement)popup.Child);
+                }
+            }
+            IApplicationBar bar = Page.ApplicationBar;
+            if (bar != null && bar.IsVisible)
+            {
+                Console.WriteLine("-- app bar: " + string.Join(" | ", bar.Buttons.Cast<ApplicationBarMenuItem>().Select(b => b.Text))
+                    + " ; menu: " + string.Join(" | ", bar.MenuItems.Cast<ApplicationBarMenuItem>().Select(b => b.Text)));
+            }
+            if (SystemTray.IsVisible && SystemTray.ProgressIndicator != null && SystemTray.ProgressIndicator.IsVisible)
+            {
+                Console.WriteLine("-- tray: " + SystemTray.ProgressIndicator.Text);
+            }
+        }
+
+        static void Print(FrameworkElement e)
+        {
+            if (e.Visibility != Visibility.Visible || e.Opacity <= 0 || e is Popup)
+            {
+                return;
+            }
+            string label = e.Name + "(" + e.GetType().Name + "): ";
+            ListBox list = e as ListBox;
+            if (list != null)
+            {
+                int top = (int)list.VerticalBar.Value, count = list.Containers.Count;
+                int last = Math.Min(count, top + list.Fit);
+                Console.WriteLine(label + (count == 0 ? "empty" : "items " + (top + 1) + "-" + last + " of " + count));
+                for (int i = top; i < last; i++)
+                {
+                    FrameworkElement item = (FrameworkElement)list.Containers[i];
+                    Console.WriteLine("  [" + i + "] " + string.Join(" | ", Walk(item).Where(Shown).Select(Describe).Where(s => !string.IsNullOrEmpty(s))));
+                }
+                return;
+            }
+            string shown = e is ListPicker ? Text((FrameworkElement)((ListPicker)e).ItemContainerGenerator.ContainerFromIndex(((ListPicker)e).SelectedIndex) ?? e)
+                : e is Pivot ? ((Pivot)e).Title as string
+                : Describe(e);
+            if (!string.IsNullOrEmpty(shown))
+            {
+                Console.WriteLine(label + shown);
+            }
+            if (e is ListPicker)
+            {
+                return;
+            }
+            foreach (FrameworkElement child in e.VisualChildren.OfType<FrameworkElement>())
+            {
+                Print(child);
+            }
+        }
+
+        static string Describe(FrameworkElement e)
+        {
+            if (e is HubTile)
+            {
+                HubTile tile = (HubTile)e;
+                return tile.Title + " | " + tile.Message + " | " + Describe(tile.Source, null);
+            }
+            if (e is Image) return Describe(((Image)e).Source, e.RenderTransform as CompositeTransform);
+            if (e is ToggleButton) return Text(e) + (((ToggleButton)e).IsChecked == true ? " [x]" : " [ ]");
+            if (e is ProgressBar && ((ProgressBar)e).IsIndeterminate) return "...";
+            if (e is RangeBase && !(e is ScrollBar)) return ((RangeBase)e).Value.ToString("0.##", CultureInfo.InvariantCulture);
+            return Text(e);
+        }
+
+        static string Describe(ImageSource source, CompositeTransform t)
+        {
+            string what = source is BitmapImage && ((BitmapImage)source).UriSource != null ? ((BitmapImage)source).UriSource.OriginalString
+                : source is BitmapSource ? "picture " + ((BitmapSource)source).PixelWidth + "x" + ((BitmapSource)source).PixelHeight
+                : null;
+            if (what != null && t != null && (t.ScaleX != 1 || t.TranslateX != 0 || t.TranslateY != 0))
+            {
+                what += string.Format(CultureInfo.InvariantCulture, " zoom {0:0.##} moved {1},{2}", t.ScaleX, t.TranslateX, t.TranslateY);
+            }
+            return what;
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace text2.Tests
+{
+    /// <summary>
+    /// The app in the phone's shell, driven as a user drives it: each session is one run of
+    /// stubs/PhoneHost fed typed commands. The phone's store lives in a folder of the test's own.
+    /// </summary>
+    sealed class Phone : IDisposable
+    {
+        public readonly string Home = Directory.CreateTempSubdirectory("text2-").FullName;
+        /// <summary>The web-service replacement the phone's calls go to; none means offline.</summary>
+        public string Proxy;
+
+        /// <summary>One session; returns everything the shell printed.</summary>
+        public string Run(params string[] commands)
+        {
+            Process host = Start("PhoneHost", Proxy == null ? "--offline" : "");
+            host.StandardInput.Write(string.Join("\n", commands.Concat(new[] { "quit" })) + "\n");
+            host.StandardInput.Close();
+            string output = host.StandardOutput.ReadToEnd();
+            host.WaitForExit();
+            Assert.DoesNotContain("unhandled exception", output);
+            return output;
+        }
+
+        /// <summary>The screen printed after the last command.</summary>
+        public static string Last(string output)
+        {
+            string[] screens = output.Split("\n> ");
+            return screens[screens.Length - 1];
+        }
+
+        public string Store
+        {
+            get { return Directory.GetDirectories(Path.Combine(Home, "IsolatedStorage"), "AppFiles", SearchOption.AllDirectories).Single(); }
+        }
+
+        public Process Start(string program, string arguments)
+        {
+            var info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, program + ".dll") + " " + arguments)
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false,
+            };
+            info.Environment["XDG_DATA_HOME"] = Home;
+            info.Environment["http_proxy"] = Proxy ?? "";
+            return Process.Start(info);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(Home, true);
+        }
+    }
+}
