@@ -21,7 +21,7 @@ namespace text2.Tests
         /// <summary>One session; returns everything the shell printed.</summary>
         public string Run(params string[] commands)
         {
-            Process host = Start("PhoneHost", Proxy == null ? "--offline" : "");
+            Process host = Start("PhoneHost", Proxy == null ? "--offline" : "--online");
             host.StandardInput.Write(string.Join("\n", commands.Concat(new[] { "quit" })) + "\n");
             host.StandardInput.Close();
             string output = host.StandardOutput.ReadToEnd();
@@ -30,11 +30,17 @@ namespace text2.Tests
             return output;
         }
 
-        /// <summary>The screen printed after the last command.</summary>
+        /// <summary>The screen printed after the last command before quit.</summary>
         public static string Last(string output)
         {
             string[] screens = output.Split("\n> ");
-            return screens[screens.Length - 1];
+            return screens[screens.Length - 2];
+        }
+
+        /// <summary>The app's settings as they were saved.</summary>
+        public Newtonsoft.Json.Linq.JObject Settings
+        {
+            get { return Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(Store, "__ApplicationSettings"))); }
         }
 
         public string Store
@@ -42,14 +48,19 @@ namespace text2.Tests
             get { return Directory.GetDirectories(Path.Combine(Home, "IsolatedStorage"), "AppFiles", SearchOption.AllDirectories).Single(); }
         }
 
-        public Process Start(string program, string arguments)
+        public Process Start(string program, params string[] arguments)
         {
-            var info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, program + ".dll") + " " + arguments)
+            var info = new ProcessStartInfo("dotnet")
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
                 UseShellExecute = false,
             };
+            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, program + ".dll"));
+            foreach (string argument in arguments)
+            {
+                info.ArgumentList.Add(argument);
+            }
             info.Environment["XDG_DATA_HOME"] = Home;
             info.Environment["http_proxy"] = Proxy ?? "";
             return Process.Start(info);
