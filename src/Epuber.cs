@@ -875,7 +875,7 @@ namespace text2
         }
         private void button1_Click(object sender, RoutedEventArgs e)
         {
-            NavigationService.Navigate(new Uri("/first.xaml", UriKind.Relative));
+            NavigationService.Navigate(new Uri("/Menu_Page.xaml", UriKind.Relative));
         }
         /// <summary>
         /// Jumps to a percentage of the current chapter. Example: 50 with 300 lines gives i = 150.
@@ -1099,6 +1099,7 @@ namespace text2
                         }
                         else
                         {
+                            s2 = s1.Substring(iNextEie, s - iNextEie + 1);
                             iNextEie = s + 1;
                         }
                     }

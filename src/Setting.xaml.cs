@@ -287,6 +287,12 @@ namespace text2
 
         private void FontSizeChoose(object sender, RoutedEventArgs e)
         {
+            // SettingStates checks the saved size's button while the page is built, before a reader
+            // has subscribed to font; the reader has that size already.
+            if (font == null)
+            {
+                return;
+            }
             double d1 = 0;
 
             // IsChecked is bool?, and == true already excludes null.

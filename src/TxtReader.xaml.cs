@@ -722,7 +722,7 @@ namespace text2
 
         private void button1_Click(object sender, RoutedEventArgs e)
         {
-                NavigationService.Navigate(new Uri("/first.xaml", UriKind.Relative));
+                NavigationService.Navigate(new Uri("/Menu_Page.xaml", UriKind.Relative));
         }
        
         private void button2_Click(object sender, RoutedEventArgs e)
@@ -989,6 +989,7 @@ namespace text2
                         }
                         else
                         {
+                            s2 = s1.Substring(l2, j - l2 + 1);
                             l2 = j + 1;
                         }
                     }

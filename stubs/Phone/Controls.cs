@@ -213,7 +213,7 @@ namespace System.Windows.Controls
         internal override void OnChecked()
         {
             DependencyObject root = this;
-            while ((root as FrameworkElement)?.Parent != null)
+            while ((root as FrameworkElement)?.Parent != null && !(((FrameworkElement)root).Parent is Popup))
             {
                 root = ((FrameworkElement)root).Parent;
             }

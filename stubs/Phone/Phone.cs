@@ -260,10 +260,22 @@ namespace Microsoft.Phone.Shell
         public Uri IconUri { get; set; }
     }
 
+    /// <summary>The tray of the page shown: each page keeps its own, as set in its XAML or code.</summary>
     public static class SystemTray
     {
-        public static bool IsVisible { get; set; }
-        public static ProgressIndicator ProgressIndicator { get; set; }
+        static Dictionary<string, object> Page { get { return ((DependencyObject)Microsoft.Phone.Controls.PhoneApplicationFrame.Root.Content).Attached; } }
+
+        public static bool IsVisible
+        {
+            get { object v; return Page.TryGetValue("SystemTray.IsVisible", out v) && bool.Parse(v.ToString()); }
+            set { Page["SystemTray.IsVisible"] = value; }
+        }
+
+        public static ProgressIndicator ProgressIndicator
+        {
+            get { object v; Page.TryGetValue("SystemTray.ProgressIndicator", out v); return (ProgressIndicator)v; }
+            set { Page["SystemTray.ProgressIndicator"] = value; }
+        }
     }
 
     public class ProgressIndicator

@@ -105,49 +105,69 @@ namespace PhoneHost
 
         static PhoneApplicationPage Page { get { return (PhoneApplicationPage)PhoneApplicationFrame.Root.Content; } }
 
+        /// <summary>A command the shell cannot carry out: it says so, and the app goes on.</summary>
+        class ShellError : Exception
+        {
+            public ShellError(string message) : base(message) { }
+        }
+
         static void Execute(string command, string[] a)
+        {
+            try
+            {
+                Do(command, a);
+            }
+            catch (ShellError ex)
+            {
+                Console.WriteLine("shell: " + ex.Message);
+            }
+        }
+
+        static void Do(string command, string[] a)
         {
             switch (command)
             {
                 case "show":
                     break;
                 case "tap":
-                    Tap(Find(a[0]), a.Length > 2 ? new Point(Number(a[1]), Number(a[2])) : new Point(240, 400));
+                    Tap(Find<FrameworkElement>(a, 0), a.Length > 2 ? new Point(Number(a, 1), Number(a, 2)) : new Point(240, 400));
                     break;
                 case "hold":
-                    Press(Hit(Find(a[0])), "Hold");
+                    Press(Hit(Find<FrameworkElement>(a, 0)), "Hold");
                     break;
                 case "select":
-                    ((Selector)Find(a[0])).SelectedIndex = int.Parse(a[1]);
+                    Find<Selector>(a, 0).SelectedIndex = (int)Number(a, 1);
                     break;
                 case "menu":
                     Menu(a);
                     break;
                 case "type":
-                    TextBox box = (TextBox)Find(a[0]);
+                    TextBox box = Find<TextBox>(a, 0);
                     box.RaiseRouted("GotFocus", new RoutedEventArgs());
                     box.Text = string.Join(" ", a.Skip(1));
                     break;
                 case "slide":
-                    RangeBase slider = (RangeBase)Find(a[0]);
-                    slider.Value = Number(a[1]);
+                    RangeBase slider = Find<RangeBase>(a, 0);
+                    slider.Value = Number(a, 1);
                     slider.RaiseRouted("MouseMove", new MouseEventArgs());
                     slider.RaiseRouted("ManipulationCompleted", new ManipulationCompletedEventArgs());
                     slider.RaiseRouted("MouseLeftButtonUp", new MouseButtonEventArgs());
                     break;
                 case "scroll":
-                    ((ListBox)Find(a[0])).VerticalBar.Value = Number(a[1]);
+                    Find<ListBox>(a, 0).VerticalBar.Value = Number(a, 1);
                     break;
                 case "flick":
-                    TouchPanel.Queue(GestureType.Flick, new Vector2((float)Number(a[1]), (float)Number(a[2])));
-                    Hit(Find(a[0])).RaiseRouted("ManipulationCompleted", new ManipulationCompletedEventArgs());
+                    Vector2 flick = new Vector2((float)Number(a, 1), (float)Number(a, 2));
+                    TouchPanel.Queue(GestureType.Flick, flick);
+                    Hit(Find<FrameworkElement>(a, 0)).RaiseRouted("ManipulationCompleted", new ManipulationCompletedEventArgs());
                     break;
                 case "drag":
-                    Drag(Find(a[0]), new Point(Number(a[1]), Number(a[2])));
+                    Drag(Find<FrameworkElement>(a, 0), new Point(Number(a, 1), Number(a, 2)));
                     break;
                 case "pinch":
-                    Pinch(Number(a[1]));
-                    Hit(Find(a[0])).RaiseRouted("ManipulationCompleted", new ManipulationCompletedEventArgs());
+                    FrameworkElement pinched = Find<FrameworkElement>(a, 0);
+                    Pinch(Number(a, 1));
+                    Hit(pinched).RaiseRouted("ManipulationCompleted", new ManipulationCompletedEventArgs());
                     break;
                 case "appbar":
                     AppBar(string.Join(" ", a));
@@ -166,13 +186,13 @@ namespace PhoneHost
                     }
                     break;
                 case "open":
-                    PhoneApplicationFrame.Root.Navigate(new Uri(a[0], UriKind.Relative));
+                    PhoneApplicationFrame.Root.Navigate(new Uri(Arg(a, 0), UriKind.Relative));
                     break;
                 case "answer":
-                    MessageBox.Answers.Enqueue(a[0] == "cancel" ? MessageBoxResult.Cancel : MessageBoxResult.OK);
+                    MessageBox.Answers.Enqueue(Arg(a, 0) == "cancel" ? MessageBoxResult.Cancel : MessageBoxResult.OK);
                     break;
                 case "wait":
-                    DateTime until = DateTime.UtcNow.AddMilliseconds(Number(a[0]));
+                    DateTime until = DateTime.UtcNow.AddMilliseconds(Number(a, 0));
                     while (DateTime.UtcNow < until && !ended)
                     {
                         dispatcher.RunOne((int)Math.Max(1, (until - DateTime.UtcNow).TotalMilliseconds));
@@ -182,12 +202,38 @@ namespace PhoneHost
                     Quit();
                     break;
                 default:
-                    Console.WriteLine("Unknown command " + command);
-                    break;
+                    throw new ShellError("unknown command " + command);
             }
         }
 
-        static double Number(string s) { return double.Parse(s, CultureInfo.InvariantCulture); }
+        static string Arg(string[] a, int i)
+        {
+            if (i >= a.Length)
+            {
+                throw new ShellError("the command wants more words");
+            }
+            return a[i];
+        }
+
+        static double Number(string[] a, int i)
+        {
+            double n;
+            if (!double.TryParse(Arg(a, i), NumberStyles.Float, CultureInfo.InvariantCulture, out n))
+            {
+                throw new ShellError(a[i] + " is not a number");
+            }
+            return n;
+        }
+
+        static T Find<T>(string[] a, int i) where T : class
+        {
+            T found = Find(Arg(a, i)) as T;
+            if (found == null)
+            {
+                throw new ShellError(a[i] + " is not a " + typeof(T).Name);
+            }
+            return found;
+        }
 
         static void Press(UIElement target, string gesture)
         {
@@ -223,20 +269,22 @@ namespace PhoneHost
         /// <summary>Holds the element (or the list's item) to open its context menu, then chooses the entry.</summary>
         static void Menu(string[] a)
         {
-            FrameworkElement target = Find(a[0]);
-            string header = a[a.Length - 1];
+            FrameworkElement target = Find<FrameworkElement>(a, 0);
+            string header = Arg(a, 1 + (a.Length > 2 ? 1 : 0));
             if (a.Length > 2)
             {
-                target = (FrameworkElement)((ItemsControl)target).ItemContainerGenerator.ContainerFromIndex(int.Parse(a[1]));
+                target = Find<ItemsControl>(a, 0).ItemContainerGenerator.ContainerFromIndex((int)Number(a, 1)) as FrameworkElement
+                    ?? throw new ShellError(a[0] + " has no item " + a[1]);
             }
             FrameworkElement owner = Walk(target).FirstOrDefault(e => e.Attached.ContainsKey("ContextMenuService.ContextMenu"));
             if (owner == null)
             {
-                throw new InvalidOperationException(a[0] + " has no context menu");
+                throw new ShellError(a[0] + " has no context menu");
             }
             Press(owner, "Hold");
             ContextMenu menu = (ContextMenu)owner.Attached["ContextMenuService.ContextMenu"];
-            MenuItem item = menu.Items.OfType<MenuItem>().First(m => (m.Header as string) == header);
+            MenuItem item = menu.Items.OfType<MenuItem>().FirstOrDefault(m => (m.Header as string) == header)
+                ?? throw new ShellError("the menu has no " + header);
             item.Raise("Click", new RoutedEventArgs { OriginalSource = item });
         }
 
@@ -276,9 +324,11 @@ namespace PhoneHost
             IApplicationBar bar = Page.ApplicationBar;
             if (bar == null || !bar.IsVisible)
             {
-                throw new InvalidOperationException("The application bar is not shown");
+                throw new ShellError("the application bar is not shown");
             }
-            bar.Buttons.Cast<ApplicationBarMenuItem>().Concat(bar.MenuItems.Cast<ApplicationBarMenuItem>()).First(b => b.Text == text).OnClick();
+            ApplicationBarMenuItem item = bar.Buttons.Cast<ApplicationBarMenuItem>().Concat(bar.MenuItems.Cast<ApplicationBarMenuItem>())
+                .FirstOrDefault(b => b.Text == text) ?? throw new ShellError("the application bar has no " + text);
+            item.OnClick();
         }
 
         /// <summary>The shown element with that x:Name or text, open popups first; then any element of that name.</summary>
@@ -290,7 +340,7 @@ namespace PhoneHost
                 ?? all.FirstOrDefault(e => e.Name == name);
             if (found == null)
             {
-                throw new InvalidOperationException("Nothing named or showing " + name);
+                throw new ShellError("nothing is named or shows " + name);
             }
             return found;
         }
@@ -323,7 +373,7 @@ namespace PhoneHost
         /// <summary>What the element shows as text, or null.</summary>
         static string Text(FrameworkElement e)
         {
-            if (e is TextBlock) return ((TextBlock)e).Text;
+            if (e is TextBlock) return ((TextBlock)e).Text ?? "";
             if (e is TextBox) return ((TextBox)e).Text;
             if (e is HubTile) return ((HubTile)e).Title;
             if (e is PanoramaItem) return ((PanoramaItem)e).Header as string;
@@ -380,9 +430,10 @@ namespace PhoneHost
             string shown = e is ListPicker ? Text((FrameworkElement)((ListPicker)e).ItemContainerGenerator.ContainerFromIndex(((ListPicker)e).SelectedIndex) ?? e)
                 : e is Pivot ? ((Pivot)e).Title as string
                 : Describe(e);
-            if (!string.IsNullOrEmpty(shown))
+            string look = Look(e);
+            if (!string.IsNullOrEmpty(shown) || (shown != null && e is Image) || (shown == null && look != ""))
             {
-                Console.WriteLine(label + shown);
+                Console.WriteLine(label + shown + look);
             }
             if (e is ListPicker)
             {
@@ -394,6 +445,26 @@ namespace PhoneHost
             }
         }
 
+        /// <summary>What differs from the theme's look: the text's colour (white by default), underline, dimming.</summary>
+        static string Look(FrameworkElement e)
+        {
+            var look = new List<string>();
+            object brush = e.GetType().GetProperty("Foreground")?.GetValue(e);
+            if (brush is SolidColorBrush && ((SolidColorBrush)brush).Color != Colors.White)
+            {
+                look.Add(((SolidColorBrush)brush).Color.ToString());
+            }
+            if (e is TextBlock && ((TextBlock)e).TextDecorations != null)
+            {
+                look.Add("underline");
+            }
+            if (e.Opacity < 1)
+            {
+                look.Add("opacity " + e.Opacity.ToString("0.##", CultureInfo.InvariantCulture));
+            }
+            return look.Count == 0 ? "" : " {" + string.Join(", ", look) + "}";
+        }
+
         static string Describe(FrameworkElement e)
         {
             if (e is HubTile)
@@ -401,7 +472,7 @@ namespace PhoneHost
                 HubTile tile = (HubTile)e;
                 return tile.Title + " | " + tile.Message + " | " + Describe(tile.Source, null);
             }
-            if (e is Image) return Describe(((Image)e).Source, e.RenderTransform as CompositeTransform);
+            if (e is Image) return Describe(((Image)e).Source, e.RenderTransform as CompositeTransform) ?? (e.Name != null ? "" : null);
             if (e is ToggleButton) return Text(e) + (((ToggleButton)e).IsChecked == true ? " [x]" : " [ ]");
             if (e is ProgressBar && ((ProgressBar)e).IsIndeterminate) return "...";
             if (e is RangeBase && !(e is ScrollBar)) return ((RangeBase)e).Value.ToString("0.##", CultureInfo.InvariantCulture);

@@ -43,6 +43,22 @@ namespace text2.Tests
             get { return Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(Store, "__ApplicationSettings"))); }
         }
 
+        /// <summary>The text rows a screen shows, without their look.</summary>
+        public static string[] Rows(string screen)
+        {
+            return screen.Split('\n').Where(l => l.StartsWith("(TextBlock): ")).Select(l => l.Substring(13).Split(" {")[0]).ToArray();
+        }
+
+        /// <summary>Puts a file into the phone's store, as a start tile's book would be there.</summary>
+        public void Put(string name, byte[] content)
+        {
+            if (!Directory.Exists(Path.Combine(Home, "IsolatedStorage")))
+            {
+                Run();
+            }
+            File.WriteAllBytes(Path.Combine(Store, name), content);
+        }
+
         public string Store
         {
             get { return Directory.GetDirectories(Path.Combine(Home, "IsolatedStorage"), "AppFiles", SearchOption.AllDirectories).Single(); }
