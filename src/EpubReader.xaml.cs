@@ -37,15 +37,16 @@ namespace text2
             try
             {
                 ApplicationTitle.Text = "dd";
-                b1 = new byte[e.Result.Length];
+                // Read whole here: .NET's WebClient hands over the network stream itself, which,
+                // unlike the phone's buffered one, has no length and cannot seek.
+                var whole = new MemoryStream();
+                e.Result.CopyTo(whole);
+                b1 = whole.ToArray();
             }
             catch
             {
                 return;
             }
-            // Rewinds and reads the whole response into b1 in a single Read.
-            e.Result.Seek(0, SeekOrigin.Begin);
-            e.Result.Read(b1, 0, (int)e.Result.Length);
 
 
             // CreateFile replaces any existing "rt.txt".
@@ -148,7 +149,7 @@ namespace text2
                         if (kk3.NodeType == XmlNodeType.Text)
                         {
 
-                            TextBlock l1 = new TextBlock { Text = reader.Value, TextWrapping = TextWrapping.Wrap };
+                            TextBlock l1 = new TextBlock { Text = kk3.Value, TextWrapping = TextWrapping.Wrap };
 
                             lbxCarmakers.Items.Add(l1);
                         }

@@ -650,7 +650,7 @@ namespace text2
             // At the end of the chapter, or for a chapter with no text once all its pictures are
             // shown, the state is cleared and the next chapter is loaded. Next_unZip then calls
             // Page_Next again to draw its first page. On the last chapter nothing more is drawn.
-            if (i >= lstring.Count - 1 || (lstring.Count == 0 && iCoverflg == lPicPath.Count))
+            if (i >= lstring.Count || (lstring.Count == 0 && iCoverflg == lPicPath.Count))
             {
                 i = 0;
                 s1 = null;
@@ -1323,19 +1323,10 @@ namespace text2
         }
         private void SaveBookSigh(object sender, EventArgs e)
         {
-            currSt.Bookm.Add(DPagestartOffset);////书签列表增添一个成员 
-            currSt.filesize = is4.Length;
+            // An EPUB's place is its chapter, picture and line, which imageButton1_Click records.
+            imageButton1_Click(sender, null);
             settings[App.sBookName] = currSt;
             settings.Save();
-            BitmapImage b = new BitmapImage(new Uri("Images/cover_unknown.png", UriKind.Relative));
-            ToastPrompt toastpop = new ToastPrompt()
-            {
-                Title = "书签",
-                Message = "保存成功",
-                ImageSource = b,
-            };
-            PopSetting.IsOpen = false;
-            toastpop.Show();
             PopSetting.IsOpen = true;
             Event_BookMarker();
         }

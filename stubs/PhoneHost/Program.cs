@@ -439,9 +439,19 @@ namespace PhoneHost
             {
                 return;
             }
+            // A stack of fixed height shows the children that start inside it; the rest lie below its edge.
+            double room = e is StackPanel && ((StackPanel)e).Orientation == Orientation.Vertical ? e.Height : double.NaN;
             foreach (FrameworkElement child in e.VisualChildren.OfType<FrameworkElement>())
             {
+                if (room < 0.5)
+                {
+                    break;
+                }
                 Print(child);
+                if (child.Visibility == Visibility.Visible)
+                {
+                    room -= child.ActualHeight + child.Margin.Top + child.Margin.Bottom;
+                }
             }
         }
 

@@ -39,6 +39,7 @@ namespace text2.Tests
         public static string Epub(string name, string ncx, bool cover, params string[][] chapters)
         {
             string path = Path.Combine(Dir, name);
+            File.Delete(path);
             using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create))
             {
                 string points = string.Concat(chapters.Select((c, i) =>

@@ -49,6 +49,13 @@ namespace text2.Tests
             return screen.Split('\n').Where(l => l.StartsWith("(TextBlock): ")).Select(l => l.Substring(13).Split(" {")[0]).ToArray();
         }
 
+        /// <summary>What the element of that name shows on a screen, without its look.</summary>
+        public static string Shown(string screen, string name)
+        {
+            string line = screen.Split('\n').First(l => l.StartsWith(name + "("));
+            return line.Substring(line.IndexOf("): ") + 3).Split(" {")[0];
+        }
+
         /// <summary>Puts a file into the phone's store, as a start tile's book would be there.</summary>
         public void Put(string name, byte[] content)
         {
@@ -82,8 +89,33 @@ namespace text2.Tests
             return Process.Start(info);
         }
 
+        Process service;
+
+        /// <summary>Starts the web-service replacement on the files in data and points the phone at it.</summary>
+        public void Serve(string data, params string[] arguments)
+        {
+            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            service = Start("BookService", new[] { "--port", port.ToString(), "--data", data }.Concat(arguments).ToArray());
+            Assert.StartsWith("BookService: listening", service.StandardOutput.ReadLine());
+            Proxy = "http://127.0.0.1:" + port;
+        }
+
+        /// <summary>The requests the web-service replacement answered, a line each.</summary>
+        public string Served()
+        {
+            service.Kill();
+            return service.StandardOutput.ReadToEnd();
+        }
+
         public void Dispose()
         {
+            if (service != null && !service.HasExited)
+            {
+                service.Kill();
+            }
             Directory.Delete(Home, true);
         }
     }

@@ -35,7 +35,7 @@ namespace text2.Tests
             {
                 string[] first = Screens(phone.Run(new[] { Open }.Concat(Turns(3, 0)).Concat(new[] { "back" }).ToArray()));
                 string[] left = Phone.Rows(first[3]);
-                Assert.Contains("per(TextBlock): " + first[3].Split('\n').Single(l => l.StartsWith("SChed_text")).Substring(23).Split(" {")[0], first[4]);
+                Assert.Equal(Phone.Shown(first[3], "SChed_text"), Phone.Shown(first[4], "per"));
                 Assert.Equal("书.txt", (string)phone.Settings["READHISTORY_ALLBOOKNAME"]["$values"][0]);
 
                 string again = Screens(phone.Run(Open))[0];
@@ -89,8 +89,7 @@ namespace text2.Tests
                 string[] screens = Screens(phone.Run(Open, "tap one 400 300", "tap imageButton1", "type textBox1 80", "tap button2",
                     "tap settingmenu", "appbar 书签", "select listBox1 0", "tap settingmenu", "appbar 书签", "menu listBox1 0 删除"));
                 Assert.Contains("Toast: 书签 / 保存成功", screens[2]);
-                string marked = screens[2].Split('\n').Single(l => l.StartsWith("SChed_text")).Substring(23);
-                Assert.Contains("[0] " + marked, screens[6]);
+                Assert.Contains("[0] " + Phone.Shown(screens[2], "SChed_text"), screens[6]);
                 Assert.Equal(Phone.Rows(screens[1]), Phone.Rows(screens[7]));
                 Assert.Contains("listBox1(ListBox): empty", screens[10]);
                 Assert.Empty(phone.Settings["书.txt"]["Bookm"]["$values"]);
