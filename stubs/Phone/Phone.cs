@@ -312,7 +312,11 @@ namespace Microsoft.Phone.Shell
             Console.WriteLine("Tile: " + initialData.Title + " " + navigationUri.OriginalString);
         }
 
-        public void Delete() { tiles.Remove(this); }
+        public void Delete()
+        {
+            tiles.Remove(this);
+            Console.WriteLine("Tile removed: " + NavigationUri.OriginalString);
+        }
     }
 }
 
