@@ -40,6 +40,10 @@ namespace text2.BookFr
         private void wb_detailed_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
             BookDetail Obookdetial = (BookDetail)JsonConvert.DeserializeObject(e.Result, typeof(BookDetail));
+            image1.Source = App.bookdetail.wr;
+            Bookname.Text = Obookdetial.result.name;
+            anthor.Text = Obookdetial.result.author;
+            intro.Text = Obookdetial.result.intro;
         }
     }
 }

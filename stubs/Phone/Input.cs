@@ -198,12 +198,17 @@ namespace System.Windows.Threading
             }
         }
 
+        /// <summary>Asynchronous operations begun on this thread (a WebClient's request) and not yet come back.</summary>
+        internal int Pending;
+
         class Context : SynchronizationContext
         {
             readonly Dispatcher dispatcher;
             public Context(Dispatcher dispatcher) { this.dispatcher = dispatcher; }
             public override void Post(SendOrPostCallback d, object state) { dispatcher.BeginInvoke(() => d(state)); }
             public override SynchronizationContext CreateCopy() { return this; }
+            public override void OperationStarted() { Interlocked.Increment(ref dispatcher.Pending); }
+            public override void OperationCompleted() { Interlocked.Decrement(ref dispatcher.Pending); }
         }
     }
 

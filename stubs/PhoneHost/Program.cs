@@ -87,10 +87,11 @@ namespace PhoneHost
             PhoneApplicationFrame.Root.Navigate(new Uri("/" + page, UriKind.Relative));
         }
 
-        /// <summary>Runs the queued work until the queue stays empty for a moment.</summary>
+        /// <summary>Runs the queued work until the queue stays empty for a moment and no web request is out.</summary>
         static void Settle()
         {
-            while (!ended && dispatcher.RunOne(QuietMs))
+            DateTime giveUp = DateTime.UtcNow.AddSeconds(60);
+            while (!ended && (dispatcher.RunOne(QuietMs) || (dispatcher.Pending > 0 && DateTime.UtcNow < giveUp)))
             {
             }
         }
@@ -331,11 +332,22 @@ namespace PhoneHost
             item.OnClick();
         }
 
-        /// <summary>The shown element with that x:Name or text, open popups first; then any element of that name.</summary>
+        /// <summary>
+        /// The shown element with that x:Name or text, open popups first; then any element of that name. A popup
+        /// as large as the screen leaves nothing under it to touch.
+        /// </summary>
         static FrameworkElement Find(string name)
         {
-            List<FrameworkElement> all = Popup.Open.AsEnumerable().Reverse().Select(p => p.Child).Concat(new[] { Page })
-                .OfType<FrameworkElement>().SelectMany(Walk).ToList();
+            var layers = new List<FrameworkElement>();
+            foreach (FrameworkElement layer in Popup.Open.AsEnumerable().Reverse().Select(p => p.Child).Concat(new[] { Page }).OfType<FrameworkElement>())
+            {
+                layers.Add(layer);
+                if (layer != Page && Walk(layer).Any(e => e.ActualWidth >= 480 && e.ActualHeight >= 800))
+                {
+                    break;
+                }
+            }
+            List<FrameworkElement> all = layers.SelectMany(Walk).ToList();
             FrameworkElement found = all.FirstOrDefault(e => Shown(e) && (e.Name == name || Text(e) == name))
                 ?? all.FirstOrDefault(e => e.Name == name);
             if (found == null)

@@ -64,6 +64,21 @@ namespace text2.Tests
             return path;
         }
 
+        /// <summary>A folder for the web-service replacement: a catalogue of count books, each with a cover.</summary>
+        public static string Catalogue(int count)
+        {
+            string data = Directory.CreateTempSubdirectory("text2-web-").FullName;
+            Directory.CreateDirectory(Path.Combine(data, "img", "b"));
+            var books = Enumerable.Range(1, count).Select(i =>
+            {
+                File.WriteAllBytes(Path.Combine(data, "img", "b", "c" + i + ".jpg"), Jpeg);
+                return "{\"id\":" + (100 + i) + ",\"name\":\"热门书" + i + "\",\"author\":\"作者" + i + "\",\"intro\":\"简介" + i
+                    + "\",\"thumb\":\"c" + i + ".jpg\",\"mode\":\"txt\",\"url\":\"\",\"links\":{\"txt\":[],\"Epub\":[]}}";
+            });
+            File.WriteAllText(Path.Combine(data, "books.json"), "[" + string.Join(",", books) + "]");
+            return data;
+        }
+
         static void Write(ZipArchive zip, string entry, string text)
         {
             using (var w = new StreamWriter(zip.CreateEntry(entry).Open(), new UTF8Encoding(false)))
