@@ -204,8 +204,14 @@ namespace text2
         {
             this.Dispatcher.BeginInvoke(() =>
             {
+                // The part's last line may stop short at the part's end; it is taken away and read
+                // again whole as the next part's first line.
+                long last = loffset[loffset.Count - 1];
+                lstring.RemoveAt(lstring.Count - 1);
+                loffset.RemoveAt(loffset.Count - 1);
+                BookView.Items.RemoveAt(BookView.Items.Count - 1);
                  //并且跳转到指定位置
-                JumpAnyPosition(loffset[loffset.Count - 1]);
+                JumpAnyPosition(last);
             });
         }
         /// <summary>
@@ -761,7 +767,6 @@ namespace text2
                         SetstringToList(str1, iInsert);
                         iInsert = 0;
                         iReadWoard = 0;
-                        lstring.Add(str1);
                         offsetLittle = Length1;
                         LEventReadFileSize = 7000;//最开始默认为3000
                         return;
