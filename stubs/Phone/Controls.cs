@@ -166,7 +166,6 @@ namespace System.Windows.Controls
         public Thickness BorderThickness { get; set; }
         public double FontSize { get; set; } = 20;
         public FontFamily FontFamily { get; set; }
-        public bool IsEnabled { get; set; } = true;
     }
 
     public class TextBox : Control
@@ -412,12 +411,7 @@ namespace System.Windows.Controls
         }
     }
 
-    public class SelectionChangedEventArgs : RoutedEventArgs
-    {
-        public SelectionChangedEventArgs(IList removedItems, IList addedItems) { RemovedItems = removedItems; AddedItems = addedItems; }
-        public IList AddedItems { get; private set; }
-        public IList RemovedItems { get; private set; }
-    }
+    public class SelectionChangedEventArgs : RoutedEventArgs { }
 
     public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
 
@@ -507,7 +501,6 @@ namespace System.Windows.Controls.Primitives
     {
         bool? isChecked = false;
         public event RoutedEventHandler Checked;
-        public event RoutedEventHandler Unchecked;
 
         public bool? IsChecked
         {
@@ -523,10 +516,6 @@ namespace System.Windows.Controls.Primitives
                 {
                     OnChecked();
                     Checked?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
-                }
-                else
-                {
-                    Unchecked?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
                 }
             }
         }
@@ -555,10 +544,9 @@ namespace System.Windows.Controls.Primitives
                 SetValue(ValueProperty, coerced);
                 return;
             }
-            double before = dp == ValueProperty ? (double)oldValue : Value;
-            if (dp == ValueProperty && before != Value)
+            if (dp == ValueProperty && (double)oldValue != Value)
             {
-                ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double>(before, Value) { OriginalSource = this });
+                ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double> { OriginalSource = this });
             }
         }
     }
@@ -582,12 +570,8 @@ namespace System.Windows.Controls.Primitives
                 {
                     return;
                 }
-                List<object> view = View;
-                object removed = selectedIndex >= 0 && selectedIndex < view.Count ? view[selectedIndex] : null;
                 selectedIndex = value;
-                object added = value >= 0 && value < view.Count ? view[value] : null;
-                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(
-                    removed == null ? new object[0] : new[] { removed }, added == null ? new object[0] : new[] { added }) { OriginalSource = this });
+                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs { OriginalSource = this });
             }
         }
 

@@ -40,7 +40,6 @@ namespace System.Windows.Input
     public class ManipulationDeltaEventArgs : RoutedEventArgs
     {
         public ManipulationDelta DeltaManipulation { get; internal set; }
-        public bool Handled { get; set; }
     }
 
     public enum TouchAction { Down = 1, Move = 2, Up = 3 }
@@ -80,29 +79,9 @@ namespace System.Windows.Documents
 
 namespace System.Windows.Navigation
 {
-    public enum NavigationMode { New, Back }
-
-    public class NavigationEventArgs : EventArgs
-    {
-        internal NavigationEventArgs(Uri uri, NavigationMode mode) { Uri = uri; NavigationMode = mode; }
-        public Uri Uri { get; private set; }
-        public NavigationMode NavigationMode { get; private set; }
-    }
-
-    public class NavigatingCancelEventArgs : CancelEventArgs
-    {
-        internal NavigatingCancelEventArgs(Uri uri, NavigationMode mode) { Uri = uri; NavigationMode = mode; }
-        public Uri Uri { get; private set; }
-        public NavigationMode NavigationMode { get; private set; }
-    }
-
-    public class NavigationFailedEventArgs : EventArgs
-    {
-        internal NavigationFailedEventArgs(Uri uri, Exception exception) { Uri = uri; Exception = exception; }
-        public Uri Uri { get; private set; }
-        public Exception Exception { get; private set; }
-        public bool Handled { get; set; }
-    }
+    public class NavigationEventArgs : EventArgs { }
+    public class NavigatingCancelEventArgs : CancelEventArgs { }
+    public class NavigationFailedEventArgs : EventArgs { }
 
     public delegate void NavigatedEventHandler(object sender, NavigationEventArgs e);
     public delegate void NavigationFailedEventHandler(object sender, NavigationFailedEventArgs e);
@@ -113,7 +92,6 @@ namespace System.Windows.Navigation
         readonly PhoneApplicationFrame frame;
         internal NavigationService(PhoneApplicationFrame frame) { this.frame = frame; }
         public bool Navigate(Uri source) { return frame.Navigate(source); }
-        public void GoBack() { frame.GoBack(); }
     }
 
     public sealed class NavigationContext

@@ -53,8 +53,7 @@ namespace System.Windows.Media
 
     public class FontFamily
     {
-        public FontFamily(string familyName) { Source = familyName; }
-        public string Source { get; private set; }
+        public FontFamily(string familyName) { }
     }
 
     public class ImageSource : DependencyObject { }
@@ -137,7 +136,6 @@ namespace System.Windows.Media.Animation
 
     public class DoubleAnimation : Timeline
     {
-        public double? From { get; set; }
         public double? To { get; set; }
     }
 
@@ -163,7 +161,5 @@ namespace System.Windows.Media.Animation
             }
             Dispatcher.BeginInvoke(() => Completed?.Invoke(this, EventArgs.Empty));
         }
-
-        public void Stop() { }
     }
 }

@@ -68,15 +68,15 @@ namespace Microsoft.Phone.Controls
             {
                 PhoneApplicationPage old = (PhoneApplicationPage)Content;
                 PhoneApplicationPage back = BackStack.Peek();
-                var leaving = new NavigatingCancelEventArgs(new Uri("", UriKind.Relative), NavigationMode.Back);
+                var leaving = new NavigatingCancelEventArgs();
                 old.NavigatingFrom(leaving);
                 if (leaving.Cancel)
                 {
                     return;
                 }
                 BackStack.Pop();
-                old.NavigatedFrom(new NavigationEventArgs(leaving.Uri, NavigationMode.Back));
-                Show(back, new NavigationEventArgs(leaving.Uri, NavigationMode.Back));
+                old.NavigatedFrom(new NavigationEventArgs());
+                Show(back, new NavigationEventArgs());
             });
         }
 
@@ -86,13 +86,13 @@ namespace Microsoft.Phone.Controls
             XDocument doc = XamlLoader.Read(XamlLoader.AppAssembly, parts[0]);
             if (doc == null)
             {
-                NavigationFailed?.Invoke(this, new NavigationFailedEventArgs(source, new FileNotFoundException("No XAML at " + parts[0])));
+                NavigationFailed?.Invoke(this, new NavigationFailedEventArgs());
                 return;
             }
             PhoneApplicationPage old = Content as PhoneApplicationPage;
             if (old != null)
             {
-                var leaving = new NavigatingCancelEventArgs(source, NavigationMode.New);
+                var leaving = new NavigatingCancelEventArgs();
                 old.NavigatingFrom(leaving);
                 if (leaving.Cancel)
                 {
@@ -122,9 +122,9 @@ namespace Microsoft.Phone.Controls
             if (old != null)
             {
                 BackStack.Push(old);
-                old.NavigatedFrom(new NavigationEventArgs(source, NavigationMode.New));
+                old.NavigatedFrom(new NavigationEventArgs());
             }
-            Show(page, new NavigationEventArgs(source, NavigationMode.New));
+            Show(page, new NavigationEventArgs());
         }
 
         void Show(PhoneApplicationPage page, NavigationEventArgs e)
@@ -234,7 +234,6 @@ namespace Microsoft.Phone.Shell
     public interface IApplicationBar
     {
         bool IsVisible { get; set; }
-        bool IsMenuEnabled { get; set; }
         IList Buttons { get; }
         IList MenuItems { get; }
     }
@@ -242,7 +241,6 @@ namespace Microsoft.Phone.Shell
     public class ApplicationBar : IApplicationBar
     {
         public bool IsVisible { get; set; } = true;
-        public bool IsMenuEnabled { get; set; } = true;
         public IList Buttons { get; } = new ArrayList();
         public IList MenuItems { get; } = new ArrayList();
     }

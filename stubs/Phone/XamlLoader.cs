@@ -277,20 +277,16 @@ namespace System.Windows
             }
             if (type == typeof(string) || type == typeof(object)) return text;
             if (type == typeof(double)) return double.Parse(text, CultureInfo.InvariantCulture);
-            if (type == typeof(int)) return int.Parse(text, CultureInfo.InvariantCulture);
             if (type == typeof(bool)) return bool.Parse(text);
             if (type.IsEnum) return Enum.Parse(type, text, true);
             if (type == typeof(Uri)) return new Uri(text, UriKind.RelativeOrAbsolute);
-            if (type == typeof(FontFamily)) return new FontFamily(text);
             if (typeof(ImageSource).IsAssignableFrom(type)) return new BitmapImage(new Uri(text, UriKind.RelativeOrAbsolute));
-            if (type == typeof(Color)) return ParseColor(text);
             if (typeof(Brush).IsAssignableFrom(type)) return new SolidColorBrush(ParseColor(text));
             double[] n = text.Split(',').Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
             if (type == typeof(Thickness))
             {
                 return n.Length == 1 ? new Thickness(n[0]) : n.Length == 2 ? new Thickness(n[0], n[1], n[0], n[1]) : new Thickness(n[0], n[1], n[2], n[3]);
             }
-            if (type == typeof(Point)) return new Point(n[0], n[1]);
             throw new InvalidOperationException("Cannot convert '" + text + "' to " + type);
         }
 

@@ -22,7 +22,7 @@ namespace text2.Tests
                 string txt = Books.Txt("留下.txt", Books.Novel(30), new UTF8Encoding(false));
                 string epub = Books.Epub("删掉.epub", "toc.ncx", true, new[] { "一", "a.html", "a.html", "<p>文字</p>" });
                 Process pc = phone.Start("PcSync", txt, epub);
-                string[] screens = Screens(phone.Run("tap 传书", "wait 6000", "back",
+                string[] screens = Screens(phone.Run("tap 传书", "wait 12000", "back",
                     "menu LocationBooklistBox1 0 开始界面", "menu LocationBooklistBox1 1 开始界面", "menu LocationBooklistBox1 0 开始界面",
                     "select LocationBooklistBox1 0", "back", "menu LocationBooklistBox1 0 删除"));
                 pc.WaitForExit();

@@ -26,7 +26,7 @@ namespace text2.Tests
             host.StandardInput.Close();
             string output = host.StandardOutput.ReadToEnd();
             host.WaitForExit();
-            Assert.DoesNotContain("unhandled exception", output);
+            Assert.True(!output.Contains("unhandled exception"), output);
             return output;
         }
 

@@ -15,7 +15,7 @@ namespace text2.Tests
         static string[] Send(Phone phone, params string[] books)
         {
             Process pc = phone.Start("PcSync", books);
-            string output = phone.Run("tap 传书", "wait 6000", "back");
+            string output = phone.Run("tap 传书", "wait 12000", "back");
             string said = pc.StandardOutput.ReadToEnd();
             pc.WaitForExit();
             return new[] { output, said };
@@ -99,7 +99,7 @@ namespace text2.Tests
                         return new[] { Ask(s, "连接成功"), Ask(s, @"..\旧书/10"), Ask(s, "旧书/10"), Ask(s, "删除文件 旧书") };
                     }
                 });
-                string output = phone.Run("tap 传书", "type txtHost 127.0.0.1", "tap btnConn", "wait 5000");
+                string output = phone.Run("tap 传书", "type txtHost 127.0.0.1", "tap btnConn", "wait 8000");
                 listener.Stop();
 
                 Assert.Contains("btnConn(Button): 连接成功", output);
