@@ -20,10 +20,6 @@ namespace text2.Tests
             return phone;
         }
 
-        static string[] Screens(string output)
-        {
-            return output.Split("\n> ").Skip(1).ToArray();
-        }
 
         static string Title(string screen)
         {
@@ -41,7 +37,7 @@ namespace text2.Tests
         {
             using (Phone phone = WithBook())
             {
-                string[] screens = Screens(phone.Run(new[] { Open }.Concat(Forward(6)).Concat(new[] { "back" }).ToArray()));
+                string[] screens = Phone.Screens(phone.Run(new[] { Open }.Concat(Forward(6)).Concat(new[] { "back" }).ToArray()));
                 Assert.Equal("1/3(第一章)", Title(screens[0]));
                 Assert.StartsWith("第0句天天天", Phone.Rows(screens[0])[0]);
                 int turn = screens.Take(7).Select(Title).ToList().IndexOf("2/3(第二章)");
@@ -49,7 +45,7 @@ namespace text2.Tests
                 Assert.Contains("(Image): picture 90x120", screens[turn]);
                 Assert.Equal("书.epub", (string)phone.Settings["READHISTORY_ALLBOOKNAME"]["$values"][0]);
 
-                string again = Screens(phone.Run(Open))[0];
+                string again = Phone.Screens(phone.Run(Open))[0];
                 Assert.Equal("2/3(第二章)", Title(again));
                 Assert.Equal(Phone.Rows(screens[6]), Phone.Rows(again));
             }
@@ -60,7 +56,7 @@ namespace text2.Tests
         {
             using (Phone phone = WithBook())
             {
-                string[] screens = Screens(phone.Run(Open, "tap 目录", "select Menu_list 1", "pinch one 2", "drag one 10 -10", "tap two 400 300", "tap one 400 300"));
+                string[] screens = Phone.Screens(phone.Run(Open, "tap 目录", "select Menu_list 1", "pinch one 2", "drag one 10 -10", "tap two 400 300", "tap one 400 300"));
                 Assert.Contains("Menu_list(ListBox): items 1-3 of 3", screens[1]);
                 Assert.Equal("2/3(第二章)", Title(screens[2]));
                 Assert.Contains("(Image): picture 90x120\n", screens[2]);
@@ -78,7 +74,7 @@ namespace text2.Tests
         {
             using (Phone phone = WithBook())
             {
-                string[] screens = Screens(phone.Run(new[] { Open, "tap one 400 300", "tap imageButton1", "tap two 400 300", "tap 目录", "select BookSign_list 0", "tap 目录", "menu BookSign_list 0 删除", "back", "back" }));
+                string[] screens = Phone.Screens(phone.Run(new[] { Open, "tap one 400 300", "tap imageButton1", "tap two 400 300", "tap 目录", "select BookSign_list 0", "tap 目录", "menu BookSign_list 0 删除", "back", "back" }));
                 Assert.Contains("Toast: 书签 / 保存成功", screens[2]);
                 Assert.Contains("[0] 第一章 | 已阅读到当前章节的 ：", screens[4]);
                 Assert.Equal(Phone.Rows(screens[1]), Phone.Rows(screens[5]));
@@ -97,7 +93,7 @@ namespace text2.Tests
                 File.WriteAllText(Path.Combine(data, "jkl", "rt.txt"), "下载的文件");
                 File.Copy(Path.Combine(phone.Store, "书.epub"), Path.Combine(phone.Store, "gg.epub"));
                 phone.Serve(data);
-                string[] screens = Screens(phone.Run(Open, "tap 查看", "tap 目录", "tap 信息", "tap 下载"));
+                string[] screens = Phone.Screens(phone.Run(Open, "tap 查看", "tap 目录", "tap 信息", "tap 下载"));
                 Assert.Contains("[3] OEBPS/Text/ch3.html", screens[2]);
                 Assert.Contains("扫描到6个文件", screens[2]);
                 Assert.Contains("lbxCarmakers(ListBox): items 1-4 of 4\n  [0] text2\n  [1] text2\n  [2] zh-CN\n  [3] fb", screens[3]);

@@ -8,11 +8,6 @@ namespace text2.Tests
 {
     public class HomeTests
     {
-        /// <summary>What each command printed, without the command itself.</summary>
-        static string[] Screens(string output)
-        {
-            return output.Split("\n> ").Skip(1).Select(s => s.Substring(s.IndexOf('\n'))).ToArray();
-        }
 
         [Fact]
         public void ADeletedBookLeavesNoRecordBehind()
@@ -22,7 +17,7 @@ namespace text2.Tests
                 string txt = Books.Txt("留下.txt", Books.Novel(30), new UTF8Encoding(false));
                 string epub = Books.Epub("删掉.epub", "toc.ncx", true, new[] { "一", "a.html", "a.html", "<p>文字</p>" });
                 Process pc = phone.Start("PcSync", txt, epub);
-                string[] screens = Screens(phone.Run("tap 传书", "wait 12000", "back",
+                string[] screens = Phone.Screens(phone.Run("tap 传书", "wait 12000", "back",
                     "menu LocationBooklistBox1 0 开始界面", "menu LocationBooklistBox1 1 开始界面", "menu LocationBooklistBox1 0 开始界面",
                     "select LocationBooklistBox1 0", "back", "menu LocationBooklistBox1 0 删除"));
                 pc.WaitForExit();
@@ -37,7 +32,7 @@ namespace text2.Tests
                 Assert.Equal(new[] { "__ApplicationSettings", "留下.txt" }, Directory.GetFiles(phone.Store).Select(Path.GetFileName).OrderBy(f => f, System.StringComparer.Ordinal));
                 Assert.DoesNotContain("删掉", phone.Settings.ToString());
 
-                string later = Screens(phone.Run("open /TxtReader.xaml?BookName_Start=留下.txt"))[0];
+                string later = Phone.Screens(phone.Run("open /TxtReader.xaml?BookName_Start=留下.txt"))[0];
                 Assert.DoesNotContain("删掉", Phone.Last(phone.Run()));
                 Assert.StartsWith("第0段", Phone.Rows(later)[0].TrimStart('\uFEFF'));
             }
@@ -52,7 +47,7 @@ namespace text2.Tests
                 {
                     phone.Put(name, Encoding.Unicode.GetPreamble().Concat(Encoding.Unicode.GetBytes(name + Books.Novel(80))).ToArray());
                 }
-                string[] screens = Screens(phone.Run(
+                string[] screens = Phone.Screens(phone.Run(
                     "open /TxtReader.xaml?BookName_Start=一.txt", "tap one 400 300", "back",
                     "open /TxtReader.xaml?BookName_Start=二.txt", "back",
                     "open /TxtReader.xaml?BookName_Start=三.txt", "tap one 400 300", "tap two 400 300", "back",
@@ -84,7 +79,7 @@ namespace text2.Tests
             {
                 string output = phone.Run("select lister 3", "answer cancel", "back", "show", "back", "show");
                 Assert.True((bool)phone.Settings["shadowOrnone"]);
-                string[] screens = Screens(output);
+                string[] screens = Phone.Screens(output);
                 Assert.StartsWith("\nMessageBox: 提示: 要退出Selrotec？\n== /Menu_Page.xaml", screens[2]);
                 Assert.EndsWith("> back\nMessageBox: 提示: 要退出Selrotec？\nThe app has closed.\n", output);
             }

@@ -5,10 +5,6 @@ namespace text2.Tests
 {
     public class OnlineTests
     {
-        static string[] Screens(string output)
-        {
-            return output.Split("\n> ").Skip(1).Select(s => s.Substring(s.IndexOf('\n'))).ToArray();
-        }
 
         static int Count(string log, string what)
         {
@@ -38,7 +34,7 @@ namespace text2.Tests
             {
                 phone.Serve(Books.Catalogue(1), "--force");
                 phone.Run();
-                string[] screens = Screens(phone.Run("show", "tap 书友", "open /TxtReader.xaml"));
+                string[] screens = Phone.Screens(phone.Run("show", "tap 书友", "open /TxtReader.xaml"));
                 Assert.Contains("-- popup BK_Latter\nimage1(Image): /text2;component/Images/bg.jpg\ntextBlock1(TextBlock): 此版本已停止使用", screens[0]);
                 Assert.Contains("shell: nothing is named or shows 书友", screens[1]);
                 Assert.Contains("== /TxtReader.xaml\n", screens[2]);
@@ -52,7 +48,7 @@ namespace text2.Tests
             using (var phone = new Phone())
             {
                 phone.Serve(Books.Catalogue(30));
-                string[] screens = Screens(phone.Run("tap 书友", "scroll HotBookMenu_List 19", "scroll HotBookMenu_List 24"));
+                string[] screens = Phone.Screens(phone.Run("tap 书友", "scroll HotBookMenu_List 19", "scroll HotBookMenu_List 24"));
                 Assert.Contains("HotBookMenu_List(ListBox): items 1-6 of 25\n  [0] picture 90x120 | 热门书1 | 简介1\n", screens[0]);
                 Assert.DoesNotContain("progressBar1", screens[0]);
                 Assert.Contains("items 20-25 of 30", screens[1]);
@@ -82,7 +78,7 @@ namespace text2.Tests
             using (var phone = new Phone())
             {
                 phone.Serve(Books.Catalogue(5));
-                string detail = Screens(phone.Run("tap 书友", "select HotBookMenu_List 3"))[1];
+                string detail = Phone.Screens(phone.Run("tap 书友", "select HotBookMenu_List 3"))[1];
                 Assert.Contains("== /BookFr/BF_detailednessPage.xaml\nimage1(Image): picture 90x120\nBookname(TextBlock): 热门书4\nanthor(TextBlock): 作者4\nintro(TextBlock): 简介4", detail);
                 Assert.Contains("GET http://api.shupeng.com/book?id=104 -> 200", phone.Served());
             }

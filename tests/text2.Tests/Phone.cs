@@ -30,6 +30,12 @@ namespace text2.Tests
             return output;
         }
 
+        /// <summary>What each command printed, without the command itself.</summary>
+        public static string[] Screens(string output)
+        {
+            return output.Split("\n> ").Skip(1).Select(s => s.Substring(s.IndexOf('\n'))).ToArray();
+        }
+
         /// <summary>The screen printed after the last command before quit.</summary>
         public static string Last(string output)
         {

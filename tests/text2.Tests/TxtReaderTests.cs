@@ -23,22 +23,18 @@ namespace text2.Tests
             return taps.Concat(Enumerable.Range(forward, back).Select(i => "tap " + (i % 2 == 0 ? "one" : "two") + " 100 300")).ToArray();
         }
 
-        static string[] Screens(string output)
-        {
-            return output.Split("\n> ").Skip(1).ToArray();
-        }
 
         [Fact]
         public void ABookReopensOnThePageItWasLeftOn()
         {
             using (Phone phone = WithBook(Books.Novel(120)))
             {
-                string[] first = Screens(phone.Run(new[] { Open }.Concat(Turns(3, 0)).Concat(new[] { "back" }).ToArray()));
+                string[] first = Phone.Screens(phone.Run(new[] { Open }.Concat(Turns(3, 0)).Concat(new[] { "back" }).ToArray()));
                 string[] left = Phone.Rows(first[3]);
                 Assert.Equal(Phone.Shown(first[3], "SChed_text"), Phone.Shown(first[4], "per"));
                 Assert.Equal("书.txt", (string)phone.Settings["READHISTORY_ALLBOOKNAME"]["$values"][0]);
 
-                string again = Screens(phone.Run(Open))[0];
+                string again = Phone.Screens(phone.Run(Open))[0];
                 Assert.Equal(left, Phone.Rows(again));
             }
         }
@@ -50,7 +46,7 @@ namespace text2.Tests
             using (Phone phone = WithBook(text))
             {
                 // Far more turns than the book has pages: forward stops at the end, back at the start.
-                string[] screens = Screens(phone.Run(new[] { Open }.Concat(Turns(30, 30)).ToArray()));
+                string[] screens = Phone.Screens(phone.Run(new[] { Open }.Concat(Turns(30, 30)).ToArray()));
                 string[][] pages = screens.Take(31).Select(Phone.Rows).ToArray();
                 int last = pages.Length - 1;
                 while (pages[last - 1].SequenceEqual(pages[last])) last--;
@@ -74,7 +70,7 @@ namespace text2.Tests
             string text = Books.Novel(100);
             using (Phone phone = WithBook(text))
             {
-                string[] screens = Screens(phone.Run(Open, "type textBox1 50", "tap button2", "type textBox1 100", "tap button2"));
+                string[] screens = Phone.Screens(phone.Run(Open, "type textBox1 50", "tap button2", "type textBox1 100", "tap button2"));
                 Assert.Contains("SChed_text(TextBlock): 50.00%", screens[2]);
                 Assert.Contains("SChed_text(TextBlock): 100.00%", screens[4]);
                 Assert.EndsWith(Phone.Rows(screens[4]).Last(r => r.Trim() != ""), text.TrimEnd());
@@ -86,7 +82,7 @@ namespace text2.Tests
         {
             using (Phone phone = WithBook(Books.Novel(100)))
             {
-                string[] screens = Screens(phone.Run(Open, "tap one 400 300", "tap imageButton1", "type textBox1 80", "tap button2",
+                string[] screens = Phone.Screens(phone.Run(Open, "tap one 400 300", "tap imageButton1", "type textBox1 80", "tap button2",
                     "tap settingmenu", "appbar 书签", "select listBox1 0", "tap settingmenu", "appbar 书签", "menu listBox1 0 删除"));
                 Assert.Contains("Toast: 书签 / 保存成功", screens[2]);
                 Assert.Contains("[0] " + Phone.Shown(screens[2], "SChed_text"), screens[6]);
@@ -101,12 +97,12 @@ namespace text2.Tests
         {
             using (Phone phone = WithBook(Books.Novel(100)))
             {
-                string[] screens = Screens(phone.Run(Open, "tap settingmenu", "appbar 字体", "tap 30", "tap checkBox1", "appbar 主题", "tap bg4", "back", "back"));
+                string[] screens = Phone.Screens(phone.Run(Open, "tap settingmenu", "appbar 字体", "tap 30", "tap checkBox1", "appbar 主题", "tap bg4", "back", "back"));
                 string[] rows = Phone.Rows(screens[3]);
                 Assert.True(rows.Length < Phone.Rows(screens[0]).Length);
                 Assert.All(screens[6].Split('\n').Where(l => l.StartsWith("(TextBlock): 第")), l => Assert.EndsWith("{#FF000000, underline}", l));
 
-                string again = Screens(phone.Run(Open, "tap settingmenu", "appbar 字体"))[2];
+                string again = Phone.Screens(phone.Run(Open, "tap settingmenu", "appbar 字体"))[2];
                 Assert.Equal(rows, Phone.Rows(again));
                 Assert.Contains("radioButton10(RadioButton): 30 [x]", again);
                 Assert.Contains("{#FF000000, underline}", again);
