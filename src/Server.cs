@@ -48,14 +48,19 @@ namespace text2
             var hostEntry = new DnsEndPoint(hostName, portNumber);
             _socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             var socketEventArg = new SocketAsyncEventArgs { RemoteEndPoint = hostEntry };
-            socketEventArg.Completed += (s, e) =>
+            EventHandler<SocketAsyncEventArgs> completed = (s, e) =>
                 {
                     response = e.SocketError.ToString();
                     _clientDone.Set();
                 };
+            socketEventArg.Completed += completed;
 
             _clientDone.Reset();
-            _socket.ConnectAsync(socketEventArg);
+            // ConnectAsync returns false when it connected at once, and Completed is not raised then.
+            if (!_socket.ConnectAsync(socketEventArg))
+            {
+                completed(_socket, socketEventArg);
+            }
             _clientDone.WaitOne(TIMEOUT_MILLISECONDS);
             return response;
         }

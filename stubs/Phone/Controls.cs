@@ -47,13 +47,6 @@ namespace System.Windows.Controls
             base.ClearItems();
         }
 
-        protected override void SetItem(int index, UIElement item)
-        {
-            Orphan(this[index]);
-            base.SetItem(index, item);
-            owner.Adopt(item);
-        }
-
         static void Orphan(UIElement item)
         {
             FrameworkElement fe = item as FrameworkElement;

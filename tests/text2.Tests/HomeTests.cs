@@ -17,10 +17,10 @@ namespace text2.Tests
                 string txt = Books.Txt("留下.txt", Books.Novel(30), new UTF8Encoding(false));
                 string epub = Books.Epub("删掉.epub", "toc.ncx", true, new[] { "一", "a.html", "a.html", "<p>文字</p>" });
                 Process pc = phone.Start("PcSync", txt, epub);
-                string[] screens = Phone.Screens(phone.Run("tap 传书", "wait 12000", "back",
+                string[] screens = Phone.Screens(phone.Run("tap 传书", "wait 9000", "back",
                     "menu LocationBooklistBox1 0 开始界面", "menu LocationBooklistBox1 1 开始界面", "menu LocationBooklistBox1 0 开始界面",
                     "select LocationBooklistBox1 0", "back", "menu LocationBooklistBox1 0 删除"));
-                pc.WaitForExit();
+                Phone.Finish(pc);
 
                 Assert.Contains("\nTile: 删掉.epub /Epuber.xaml?BookName_Start=删掉.epub\n", screens[3]);
                 Assert.Contains("\nTile: 留下.txt /TxtReader.xaml?BookName_Start=留下.txt\n", screens[4]);

@@ -21,7 +21,7 @@ namespace text2.Tests
         /// <summary>One session; returns everything the shell printed.</summary>
         public string Run(params string[] commands)
         {
-            Process host = Start("PhoneHost", Proxy == null ? "--offline" : "--online");
+            Process host = Start("PhoneHost", Proxy == null ? new[] { "--offline" } : new string[0]);
             host.StandardInput.Write(string.Join("\n", commands.Concat(new[] { "quit" })) + "\n");
             host.StandardInput.Close();
             string output = host.StandardOutput.ReadToEnd();
@@ -92,10 +92,23 @@ namespace text2.Tests
             }
             info.Environment["XDG_DATA_HOME"] = Home;
             info.Environment["http_proxy"] = Proxy ?? "";
-            return Process.Start(info);
+            Process process = Process.Start(info);
+            started.Add(process);
+            return process;
         }
 
         Process service;
+        readonly System.Collections.Generic.List<Process> started = new System.Collections.Generic.List<Process>();
+
+        /// <summary>What a helper program printed, once it ends; it is stopped if it has not ended in time.</summary>
+        public static string Finish(Process program)
+        {
+            if (!program.WaitForExit(30000))
+            {
+                program.Kill();
+            }
+            return program.StandardOutput.ReadToEnd();
+        }
 
         /// <summary>Starts the web-service replacement on the files in data and points the phone at it.</summary>
         public void Serve(string data, params string[] arguments)
@@ -118,9 +131,9 @@ namespace text2.Tests
 
         public void Dispose()
         {
-            if (service != null && !service.HasExited)
+            foreach (Process program in started.Where(p => !p.HasExited))
             {
-                service.Kill();
+                program.Kill();
             }
             Directory.Delete(Home, true);
         }

@@ -15,10 +15,8 @@ namespace text2.Tests
         static string[] Send(Phone phone, params string[] books)
         {
             Process pc = phone.Start("PcSync", books);
-            string output = phone.Run("tap 传书", "wait 12000", "back");
-            string said = pc.StandardOutput.ReadToEnd();
-            pc.WaitForExit();
-            return new[] { output, said };
+            string output = phone.Run("tap 传书", "wait 9000", "back");
+            return new[] { output, Phone.Finish(pc) };
         }
 
         static string[] Names(JToken list)
