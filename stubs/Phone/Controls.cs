@@ -508,7 +508,7 @@ namespace System.Windows.Controls.Primitives
                 if (value == true)
                 {
                     OnChecked();
-                    Checked?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+                    Checked?.Invoke(this, new RoutedEventArgs());
                 }
             }
         }
@@ -539,7 +539,7 @@ namespace System.Windows.Controls.Primitives
             }
             if (dp == ValueProperty && (double)oldValue != Value)
             {
-                ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double> { OriginalSource = this });
+                ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<double>());
             }
         }
     }
@@ -564,7 +564,7 @@ namespace System.Windows.Controls.Primitives
                     return;
                 }
                 selectedIndex = value;
-                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs { OriginalSource = this });
+                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs());
             }
         }
 

@@ -132,7 +132,7 @@ namespace Microsoft.Phone.Controls
             Content = page;
             page.NavigatedTo(e);
             Navigated?.Invoke(this, e);
-            page.Raise("Loaded", new RoutedEventArgs { OriginalSource = page });
+            page.Raise("Loaded", new RoutedEventArgs());
         }
     }
 

@@ -92,10 +92,7 @@ namespace System.Windows
         public double Bottom { get; set; }
     }
 
-    public class RoutedEventArgs : EventArgs
-    {
-        public object OriginalSource { get; internal set; }
-    }
+    public class RoutedEventArgs : EventArgs { }
 
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
 
@@ -127,7 +124,6 @@ namespace System.Windows
         /// <summary>Raises a routed event here and on each parent until a handler marks it handled.</summary>
         internal void RaiseRouted(string name, RoutedEventArgs e)
         {
-            e.OriginalSource = this;
             PropertyInfo handled = e.GetType().GetProperty("Handled");
             for (DependencyObject o = this; o != null; o = (o as FrameworkElement)?.Parent)
             {
@@ -197,8 +193,6 @@ namespace System.Windows
 
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
     {
-        public ApplicationUnhandledExceptionEventArgs(Exception ex, bool handled) { ExceptionObject = ex; Handled = handled; }
-        public Exception ExceptionObject { get; private set; }
         public bool Handled { get; set; }
     }
 
@@ -221,7 +215,7 @@ namespace System.Windows
         /// <summary>Offers an exception to the app; false when the app leaves it unhandled.</summary>
         internal bool Handle(Exception ex)
         {
-            var e = new ApplicationUnhandledExceptionEventArgs(ex, false);
+            var e = new ApplicationUnhandledExceptionEventArgs();
             UnhandledException?.Invoke(this, e);
             return e.Handled;
         }

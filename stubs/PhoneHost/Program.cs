@@ -263,7 +263,7 @@ namespace PhoneHost
             }
             if (target is ButtonBase)
             {
-                target.Raise("Click", new RoutedEventArgs { OriginalSource = target });
+                target.Raise("Click", new RoutedEventArgs());
             }
         }
 
@@ -286,7 +286,7 @@ namespace PhoneHost
             ContextMenu menu = (ContextMenu)owner.Attached["ContextMenuService.ContextMenu"];
             MenuItem item = menu.Items.OfType<MenuItem>().FirstOrDefault(m => (m.Header as string) == header)
                 ?? throw new ShellError("the menu has no " + header);
-            item.Raise("Click", new RoutedEventArgs { OriginalSource = item });
+            item.Raise("Click", new RoutedEventArgs());
         }
 
         static void Drag(FrameworkElement target, Point by)
