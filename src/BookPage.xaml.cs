@@ -86,7 +86,7 @@ namespace text2
 
         private void h2_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            NavigationService.Navigate(new Uri("/Txtbook.xaml?book=tahao.txt", UriKind.Relative));
+            NavigationService.Navigate(new Uri("/TxtReader.xaml?BookName_Start=tahao.txt", UriKind.Relative));
         }
 
         private void h3_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -103,7 +103,7 @@ namespace text2
         private void h3_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
 
-            NavigationService.Navigate(new Uri("/Txtbook.xaml?book=made.txt", UriKind.Relative));
+            NavigationService.Navigate(new Uri("/TxtReader.xaml?BookName_Start=made.txt", UriKind.Relative));
         }
 
         private void h1_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -114,7 +114,7 @@ namespace text2
             p.Top=(double)-300;
             h1.Margin = p;
             h1.Opacity = 1;
-            NavigationService.Navigate(new Uri("/Txtbook.xaml?book=nihao.txt", UriKind.Relative));
+            NavigationService.Navigate(new Uri("/TxtReader.xaml?BookName_Start=nihao.txt", UriKind.Relative));
         }
 
         private void h1_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

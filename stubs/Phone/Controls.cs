@@ -95,7 +95,7 @@ namespace System.Windows.Controls
 
     public class TextBlock : FrameworkElement
     {
-        public string Text { get; set; }
+        public string Text { get; set; } = "";
         public double FontSize { get; set; } = 20;
         public FontFamily FontFamily { get; set; }
         public Brush Foreground { get; set; }
@@ -163,7 +163,7 @@ namespace System.Windows.Controls
 
     public class TextBox : Control
     {
-        public string Text { get; set; }
+        public string Text { get; set; } = "";
         public void SelectAll() { }
     }
 
@@ -327,6 +327,7 @@ namespace System.Windows.Controls
 
         public ItemCollection Items { get; private set; }
         public DataTemplate ItemTemplate { get; set; }
+        public string DisplayMemberPath { get; set; }
         public ItemContainerGenerator ItemContainerGenerator { get; private set; }
 
         public IEnumerable ItemsSource
@@ -434,7 +435,10 @@ namespace System.Windows.Controls
             if (container == null)
             {
                 container = new ListBoxItem();
-                container.Content = item is UIElement || ItemTemplate == null ? item : ItemTemplate.Build(item);
+                container.Content = item is UIElement ? item
+                    : ItemTemplate != null ? ItemTemplate.Build(item)
+                    : DisplayMemberPath != null ? item?.GetType().GetProperty(DisplayMemberPath)?.GetValue(item)
+                    : item;
                 container.DataContext = item;
             }
             Viewer.Adopt(container);
@@ -581,6 +585,10 @@ namespace System.Windows.Controls.Primitives
     {
         /// <summary>The popups now open, in the order they opened.</summary>
         internal static readonly List<Popup> Open = new List<Popup>();
+        /// <summary>True while the frame makes a page, before any page of it shows.</summary>
+        internal static bool PageMaking;
+        /// <summary>The page on screen when the popup opened, or null for the app's own.</summary>
+        internal Page Owner;
         UIElement child;
         bool isOpen;
 
@@ -599,6 +607,7 @@ namespace System.Windows.Controls.Primitives
                 Open.Remove(this);
                 if (value)
                 {
+                    Owner = PageMaking ? null : Microsoft.Phone.Controls.PhoneApplicationFrame.Root?.Content as Page;
                     Open.Add(this);
                 }
             }

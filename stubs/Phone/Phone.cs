@@ -107,6 +107,7 @@ namespace Microsoft.Phone.Controls
             }
             string cls = doc.Root.Attribute(XName.Get("Class", "http://schemas.microsoft.com/winfx/2006/xaml")).Value;
             PhoneApplicationPage page;
+            Popup.PageMaking = true;
             try
             {
                 page = (PhoneApplicationPage)Activator.CreateInstance(XamlLoader.AppAssembly.GetType(cls));
@@ -115,6 +116,10 @@ namespace Microsoft.Phone.Controls
             {
                 System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
                 throw;
+            }
+            finally
+            {
+                Popup.PageMaking = false;
             }
             page.Source = source;
             page.NavigationService = service;

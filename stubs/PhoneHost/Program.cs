@@ -137,7 +137,13 @@ namespace PhoneHost
                     Press(Hit(Find<FrameworkElement>(a, 0)), "Hold");
                     break;
                 case "select":
-                    Find<Selector>(a, 0).SelectedIndex = (int)Number(a, 1);
+                    Selector selector = Find<Selector>(a, 0);
+                    int index = (int)Number(a, 1);
+                    if (index < 0 || index >= selector.Containers.Count)
+                    {
+                        throw new ShellError(a[0] + " has no row " + index);
+                    }
+                    selector.SelectedIndex = index;
                     break;
                 case "menu":
                     Menu(a);
@@ -339,7 +345,7 @@ namespace PhoneHost
         static FrameworkElement Find(string name)
         {
             var layers = new List<FrameworkElement>();
-            foreach (FrameworkElement layer in Popup.Open.AsEnumerable().Reverse().Select(p => p.Child).Concat(new[] { Page }).OfType<FrameworkElement>())
+            foreach (FrameworkElement layer in Popups().Reverse().Select(p => p.Child).Concat(new[] { Page }).OfType<FrameworkElement>())
             {
                 layers.Add(layer);
                 if (layer != Page && Walk(layer).Any(e => e.ActualWidth >= 480 && e.ActualHeight >= 800))
@@ -355,6 +361,12 @@ namespace PhoneHost
                 throw new ShellError("nothing is named or shows " + name);
             }
             return found;
+        }
+
+        /// <summary>The open popups on screen: the app's own, and those opened on the page shown.</summary>
+        static IEnumerable<Popup> Popups()
+        {
+            return Popup.Open.Where(popup => popup.Owner == null || popup.Owner == Page);
         }
 
         static IEnumerable<FrameworkElement> Walk(FrameworkElement root)
@@ -399,7 +411,7 @@ namespace PhoneHost
             Page page = Page;
             Console.WriteLine("== " + page.Source.OriginalString);
             Print(page);
-            foreach (Popup popup in Popup.Open.ToList())
+            foreach (Popup popup in Popups().ToList())
             {
                 Console.WriteLine("-- popup " + (popup.Child?.GetType().Name ?? ""));
                 if (popup.Child is FrameworkElement)

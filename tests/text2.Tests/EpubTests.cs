@@ -57,7 +57,7 @@ namespace text2.Tests
             using (Phone phone = WithBook())
             {
                 string[] screens = Phone.Screens(phone.Run(Open, "tap 目录", "select Menu_list 1", "pinch one 2", "drag one 10 -10", "tap two 400 300", "tap one 400 300"));
-                Assert.Contains("Menu_list(ListBox): items 1-3 of 3", screens[1]);
+                Assert.Contains("Menu_list(ListBox): items 1-3 of 3\n  [0] 第一章\n  [1] 第二章\n  [2] 第三章\n", screens[1]);
                 Assert.Equal("2/3(第二章)", Title(screens[2]));
                 Assert.Contains("(Image): picture 90x120\n", screens[2]);
                 Assert.Empty(Phone.Rows(screens[2]));

@@ -65,6 +65,29 @@ namespace text2.Tests
         }
 
         [Fact]
+        public void AJumpWithNothingTypedAsksForANumber()
+        {
+            using (Phone phone = WithBook(Books.Novel(20)))
+            {
+                string[] screens = Phone.Screens(phone.Run(Open, "tap button2"));
+                Assert.StartsWith("\nMessageBox: : 请输入一个具体的数值\n== /TxtReader.xaml", screens[1]);
+            }
+        }
+
+        [Fact]
+        public void ABookPageTileOpensItsBookInTheReader()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Put("nihao.txt", Encoding.Unicode.GetPreamble().Concat(Encoding.Unicode.GetBytes("商海沉浮的开头")).ToArray());
+                string[] screens = Phone.Screens(phone.Run("open /BookPage.xaml", "tap 商海沉浮", "back"));
+                Assert.StartsWith("\n== /TxtReader.xaml?BookName_Start=nihao.txt", screens[1]);
+                Assert.Equal("\uFEFF商海沉浮的开头", Phone.Rows(screens[1])[0]);
+                Assert.StartsWith("\n== /BookPage.xaml", screens[2]);
+            }
+        }
+
+        [Fact]
         public void APercentageJumpsThereAndOneHundredShowsTheLastPage()
         {
             string text = Books.Novel(100);
