@@ -379,6 +379,11 @@ namespace text2
                     if (myIsolatedStorage.FileExists(txt + ".txt"))
                     {
                         myIsolatedStorage.DeleteFile(txt + ".txt");
+                        // The book leaves the home list and the reading history too, as the home page's delete does.
+                        RemberAllBookName.DeleteHisAndBookExist(txt + ".txt");
+                        App.LReadhiy.Remove(txt + ".txt");
+                        IsolatedStorageSettings.ApplicationSettings["READHISTORY_ALLBOOKNAME"] = App.LReadhiy;
+                        IsolatedStorageSettings.ApplicationSettings.Save();
                         return true;
                     }
                     return false;

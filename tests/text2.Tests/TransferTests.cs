@@ -51,6 +51,14 @@ namespace text2.Tests
                 JToken contents = phone.Settings["lCalog画册.epub"]["$values"];
                 Assert.Equal(new[] { "第一章", "第二章" }, contents.Select(c => (string)c["Everycatalog"]));
                 Assert.Equal(new[] { "text/ch 1.html", "text/ch2.html" }, contents.Select(c => (string)c["Path"]));
+
+                // A book read and then deleted from the PC leaves the home list and the reading history.
+                Process delete = phone.Start("PcSync", "--delete", "小说");
+                string after = phone.Run("select LocationBooklistBox1 1", "back", "tap 传书", "wait 9000", "back");
+                Assert.Contains("删除成功小说", Phone.Finish(delete));
+                Assert.Contains("BookName(TextBlock): 小说.txt", Phone.Screens(after)[1]);
+                Assert.Equal(new[] { "画册.epub" }, Names(phone.Settings["ALLBOOKNAMEREGIN"]));
+                Assert.DoesNotContain("小说", Phone.Last(after));
             }
         }
 
