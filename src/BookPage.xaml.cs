@@ -34,6 +34,9 @@ namespace text2
 
         private void load(object sender, RoutedEventArgs e)
         {
+            // Loaded fires again on every return to this page; the tiles are added once.
+            if (grid1.Children.Count != 0)
+                return;
             HubTile h1 = new HubTile();
             h1.Title = "商海沉浮";
             h1.Message = "这本的编码是unicode";

@@ -119,6 +119,9 @@ namespace text2
         }
         private void Hot_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
+            // A list that fails to arrive, e.g. with no network, leaves the list empty.
+            if (e.Error != null)
+                return;
             // b1d holds every loaded book in list order, because later pages are appended to its
             // result; selection indexes into it.
             b1d = (Hotbook_mapping)JsonConvert.DeserializeObject(e.Result, typeof(Hotbook_mapping));
@@ -150,8 +153,8 @@ namespace text2
         {
 
             // Only one cover request is ever outstanding, so n1 still points at the book this
-            // response was requested for.
-            this.b1d.result[n1++].Source = PictureDecoder.DecodeJpeg(e.Result);
+            // response was requested for. A cover that fails to arrive leaves its book without one.
+            this.b1d.result[n1++].Source = e.Error == null ? PictureDecoder.DecodeJpeg(e.Result) : null;
 
             // 25 matches psize, and Count stops a shorter page, e.g. after 12 covers when 12 books
             // came back.
@@ -185,6 +188,13 @@ namespace text2
 
         private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
         {
+            // Back from the detail page Loaded fires again: the loaded pages and the scroll handler
+            // stay, and only the selection is cleared so that the same book can be chosen again.
+            if (b1d != null)
+            {
+                HotBookMenu_List.SelectedIndex = -1;
+                return;
+            }
             // The scroll bar is looked up in the list's visual tree, so this relies on the
             // template being applied by Loaded.
             WaitingListStates();
@@ -245,6 +255,9 @@ namespace text2
         Hotbook_mapping b1d1;
         private void wb_Hot_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
+            // A page that fails to arrive ends paging as an empty one does: close stays 1.
+            if (e.Error != null)
+                return;
             Hotbook_mapping hb1d = (Hotbook_mapping)JsonConvert.DeserializeObject(e.Result, typeof(Hotbook_mapping));
 
             // The new page is kept apart until all its covers are loaded, then appended in one go.
@@ -274,7 +287,7 @@ namespace text2
         private void wb_cover_OpenReadCompleted_next(object sender, OpenReadCompletedEventArgs e)
         {
 
-            this.b1d1.result[n1++].Source = PictureDecoder.DecodeJpeg(e.Result);
+            this.b1d1.result[n1++].Source = e.Error == null ? PictureDecoder.DecodeJpeg(e.Result) : null;
 
             if (n1 == b1d1.result.Count)
             {

@@ -48,7 +48,8 @@ namespace text2
        private bool UpdateLocation;
 
         /// <summary>
-        /// Store kept open for the page's lifetime and used to delete book and cover files.
+        /// Store kept open for the page's lifetime, used to delete book and cover files and to read
+        /// the history's covers.
         /// </summary>
         public IsolatedStorageFile i1 = IsolatedStorageFile.GetUserStoreForApplication();
 
@@ -291,7 +292,7 @@ namespace text2
                                         bg_his_img.Source = null;//清除的 让其他的东西显示
                                         if (Path.GetExtension(App.LReadhiy[i].ToString()) == ".epub") // 图片还原
                                         {
-                                            IsolatedStorageFile i1 = IsolatedStorageFile.GetUserStoreForApplication();
+                                            IsolatedStorageFile i1 = this.i1;
                                             try
                                             {
                                                 // EPUB covers are stored as the book name plus
@@ -355,7 +356,7 @@ namespace text2
                                             h1.Background = FirstHIS.Background;
                                             if (Path.GetExtension(App.LReadhiy[i].ToString()) == ".epub") // 图片还原
                                             {
-                                                IsolatedStorageFile i1 = IsolatedStorageFile.GetUserStoreForApplication();
+                                                IsolatedStorageFile i1 = this.i1;
                                                 try
                                                 {
                                                     using (Stream fs = i1.OpenFile(App.LReadhiy[i].ToString() + "cover.jpg", FileMode.Open, FileAccess.Read))
@@ -396,7 +397,7 @@ namespace text2
 
                                                 if (Path.GetExtension(App.LReadhiy[i].ToString()) == ".epub") // 图片还原
                                                 {
-                                                    IsolatedStorageFile i1 = IsolatedStorageFile.GetUserStoreForApplication();
+                                                    IsolatedStorageFile i1 = this.i1;
                                                     try
                                                     {
                                                         using (Stream fs = i1.OpenFile(App.LReadhiy[i].ToString() + "cover.jpg", FileMode.Open, FileAccess.Read))
@@ -432,7 +433,7 @@ namespace text2
                                             h1.Background = whites.Foreground;
                                             if (Path.GetExtension(App.LReadhiy[i].ToString()) == ".epub") // 图片还原
                                             {
-                                                IsolatedStorageFile i1 = IsolatedStorageFile.GetUserStoreForApplication();
+                                                IsolatedStorageFile i1 = this.i1;
                                                 try
                                                 {
                                                     using (Stream fs = i1.OpenFile(App.LReadhiy[i].ToString() + "cover.jpg", FileMode.Open, FileAccess.Read))
@@ -469,7 +470,7 @@ namespace text2
 
                                                 if (Path.GetExtension(App.LReadhiy[i].ToString()) == ".epub") // 图片还原
                                                 {
-                                                    IsolatedStorageFile i1 = IsolatedStorageFile.GetUserStoreForApplication();
+                                                    IsolatedStorageFile i1 = this.i1;
                                                     try
                                                     {
                                                         using (Stream fs = i1.OpenFile(App.LReadhiy[i].ToString() + "cover.jpg", FileMode.Open, FileAccess.Read))
@@ -783,7 +784,8 @@ namespace text2
             }
             int count = lT1.Count;
             string picPath = lT1[index].PicPath;
-            if (picPath!=null)
+            // A cover file may be missing, as the list code allows for.
+            if (picPath!=null && i1.FileExists(picPath))
             {
                 i1.DeleteFile(picPath);
             }

@@ -87,13 +87,17 @@ namespace text2
 
                             if (ik == 0)
                             {
-                                IsolatedStorageFile myIsolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
+                                IsolatedStorageFile myIsolatedStorage = storage;
                                 string pic = EpubName + "cover.jpg";
                                 using (IsolatedStorageFileStream fileStream = myIsolatedStorage.CreateFile(pic))
                                 {
                                     var data = new byte[s.Length];
-                                    s.Read(data, 0, data.Length);
-                                    fileStream.Write(data, 0, data.Length);
+                                    // One Read may return only part of the entry, so reading goes
+                                    // on until all of it is in or the entry ends.
+                                    int read = 0, got;
+                                    while (read < data.Length && (got = s.Read(data, read, data.Length - read)) > 0)
+                                        read += got;
+                                    fileStream.Write(data, 0, read);
                                 }
                                 return EpubName + "cover.jpg";
                             }
@@ -260,7 +264,7 @@ namespace text2
                 App.C_allbook.ALLBookName.RemoveAt(i);
             }
             App.lLocationBook = null;
-            setting["ALLBOOKNAMEREGIN"] = App.C_allbook;
+            DeleteHisAndBookExist(BookName);
             setting.Save();
             int j = App.LReadhiy.IndexOf(BookName);
             if (j != -1)

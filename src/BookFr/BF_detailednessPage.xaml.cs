@@ -39,6 +39,9 @@ namespace text2.BookFr
         }
         private void wb_detailed_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
+            // A request that fails, e.g. with no network, leaves the page empty.
+            if (e.Error != null)
+                return;
             BookDetail Obookdetial = (BookDetail)JsonConvert.DeserializeObject(e.Result, typeof(BookDetail));
             image1.Source = App.bookdetail.wr;
             Bookname.Text = Obookdetial.result.name;
