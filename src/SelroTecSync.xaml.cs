@@ -25,6 +25,7 @@ namespace text2
         private const int MAX_MESSAGE_SIZE = 512;
         private SocketClient client;
         private bool IsAccept;//是否开启接收
+        private Thread receiveThread;//接收数据的线程
         public int connStatus = 0;//0连接前，1连接中，2连接失败，3连接成功
         /// <summary>
         /// UDP对象
@@ -87,6 +88,11 @@ namespace text2
                 if (MessageBox.Show("您确定重新连接吗？", "提示", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                 {
                     ReLoad();
+                    // The old thread must see IsAccept false and end before IsAccept is set again.
+                    if (receiveThread != null)
+                    {
+                        receiveThread.Join();
+                    }
                 }
                 else
                 {
@@ -115,6 +121,7 @@ namespace text2
                 Thread thread = new Thread(new ThreadStart(this.ThreadStart));
                 thread.IsBackground = true;
                 thread.Start();//创建一个线程接收数据
+                receiveThread = thread;
             }
         }
 
@@ -234,7 +241,7 @@ namespace text2
         private bool ValidateRemoteHost()
         {
             // 验证IP输入
-            if (string.IsNullOrWhiteSpace(this.txtHost.Text) || this.txtHost.Text == "手动输入...")
+            if (string.IsNullOrWhiteSpace(this.txtHost.Text) || this.txtHost.Text == "正在检测...")
             {
                 this.Message("请输入IP地址");
                 return false;
@@ -295,6 +302,12 @@ namespace text2
         /// <param name="e"></param>
         protected override void OnNavigatedFrom(NavigationEventArgs e)
         {
+            // OnNavigatedTo joins the group again with a new client.
+            _joined = false;
+            if (_client != null)
+            {
+                _client.Dispose();
+            }
         }
         private void Join()
         {
@@ -327,6 +340,10 @@ namespace text2
                                 this.StatusHandel(2);//显示无ip 显示上次缓存的IP
                             });
                         }
+                        else
+                        {
+                            this.Message("获取电脑IP失败，请自己手动输入");
+                        }
                     }
                 }, null);
         }
@@ -344,6 +361,11 @@ namespace text2
                 _client.BeginReceiveFromGroup(_receiveBuffer, 0, _receiveBuffer.Length,
                     (result) =>
                     {
+                        // The page has left the group (Clear, OnNavigatedFrom) and disposed the client.
+                        if (!_joined)
+                        {
+                            return;
+                        }
                         System.Net.IPEndPoint source;
                         _client.EndReceiveFromGroup(result, out source);
 
@@ -363,8 +385,11 @@ namespace text2
                         {
                             if (IsolatedStorageSettings.ApplicationSettings.Contains(key) && !string.IsNullOrEmpty((IsolatedStorageSettings.ApplicationSettings[key]).ToString()))
                             {
-                                this.txtHost.Text = IsolatedStorageSettings.ApplicationSettings[key].ToString();
-                                this.StatusHandel(2);//显示无ip 显示上次缓存的IP
+                                this.Dispatcher.BeginInvoke(() =>
+                                {
+                                    this.txtHost.Text = IsolatedStorageSettings.ApplicationSettings[key].ToString();
+                                    this.StatusHandel(2);//显示无ip 显示上次缓存的IP
+                                });
                             }
                         }
 
@@ -388,7 +413,7 @@ namespace text2
                 {
                     if (address != null)
                     {
-                        this.txtHost.Text = host;
+                        this.txtHost.Text = address.ToString();
                     }
                 });
             });
@@ -468,8 +493,15 @@ namespace text2
             connStatus = 0;
             ClearLog();
             _joined = false;
+            if (_client != null)
+            {
+                _client.Dispose();
+            }
             _client = null;
-            _receiveBuffer.Initialize();
+            if (_receiveBuffer != null)
+            {
+                _receiveBuffer.Initialize();
+            }
             if (client != null)
             {
 

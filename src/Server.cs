@@ -81,20 +81,20 @@ namespace text2
                     EventHandler<SocketAsyncEventArgs> completed = (s, e) =>
                     {
                         response = e.SocketError.ToString();
-                        _clientDone.Set();
+                        _sendDone.Set();
                     };
                     socketEventArg.Completed += completed;
 
                     byte[] payload = Encoding.UTF8.GetBytes(data);
                     socketEventArg.SetBuffer(payload, 0, payload.Length);
 
-                    _clientDone.Reset();
+                    _sendDone.Reset();
                     // SendAsync returns false when it finished at once, and Completed is not raised then.
                     if (!_socket.SendAsync(socketEventArg))
                     {
                         completed(_socket, socketEventArg);
                     }
-                    _clientDone.WaitOne(TIMEOUT_MILLISECONDS);
+                    _sendDone.WaitOne(TIMEOUT_MILLISECONDS);
                 }
                 else
                 {
@@ -103,6 +103,7 @@ namespace text2
             }
             catch (Exception ex)
             {
+                response = ex.Message;
             }
             return response;
         }
@@ -128,11 +129,12 @@ namespace text2
                 }
                 EventHandler<SocketAsyncEventArgs> completed = (s, e) =>
                 {
-                    if (e.SocketError == SocketError.Success)
+                    // No bytes with Success: the PC has closed the connection.
+                    if (e.SocketError == SocketError.Success && e.BytesTransferred > 0)
                     {
                         try
                         {
-                            if (e.Buffer.Length < 4)
+                            if (e.BytesTransferred < 4)
                             {
                                 return;
                             }
@@ -155,18 +157,26 @@ namespace text2
                                         var myIsolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
                                         if (myIsolatedStorage.FileExists(fileName + ".txt"))
                                         {
+                                            myIsolatedStorage.Dispose();
                                             Send(fileName + "已经存在，不能发送");
                                             return;
                                         }
                                         if (myIsolatedStorage.FileExists(fileName + ".epub"))
                                         {
+                                            myIsolatedStorage.Dispose();
                                             Send(fileName + "已经存在，不能发送");
                                             return;
                                         }
+                                        myIsolatedStorage.Dispose();
                                         Send(fileName + "能够发送");
                                         if (int.TryParse(text.Substring(text.IndexOf('/') + 1), out fileSize))
                                         {
                                             fileSize = Convert.ToInt32(text.Substring(text.IndexOf('/') + 1));
+                                        }
+                                        // The data and its four-byte end marker must fit.
+                                        if (fileSize + 4 > tempData.Length)
+                                        {
+                                            tempData = new byte[fileSize + 4];
                                         }
                                     }
                                     else if (text.Contains("连接成功"))
@@ -239,6 +249,14 @@ namespace text2
                         }
                         catch(Exception rx)
                         {
+                            // The next file starts afresh, and the user learns that this one failed.
+                            tempLength = 0;
+                            message("\"" + fileName + "\"接收失败：" + rx.Message);
+                        }
+                        finally
+                        {
+                            // Receive waits for this handler, also when it returns early.
+                            _clientDone.Set();
                         }
 
                     }
@@ -402,6 +420,7 @@ namespace text2
                 var myIsolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
                 string[] files = myIsolatedStorage.GetFileNames("*.txt");
                 string[] files0 = myIsolatedStorage.GetFileNames("*.epub");
+                myIsolatedStorage.Dispose();
                 var builder = new StringBuilder();
                 if (files.Length > 0 || files0.Length > 0)
                 {
@@ -442,6 +461,8 @@ namespace text2
 
         #region Private Fields
         private static ManualResetEvent _clientDone = new ManualResetEvent(false);
+        // Send has its own event: Receive's handler sends, and Receive must wait for that handler to end.
+        private static ManualResetEvent _sendDone = new ManualResetEvent(false);
         #endregion
 
     }

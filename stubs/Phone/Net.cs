@@ -13,7 +13,7 @@ namespace System.Net
 
 namespace System.Net.Sockets
 {
-    public class UdpAnySourceMulticastClient
+    public class UdpAnySourceMulticastClient : IDisposable
     {
         readonly int port;
         Socket socket;
@@ -53,6 +53,15 @@ namespace System.Net.Sockets
             Tuple<int, IPEndPoint> r = ((Task<Tuple<int, IPEndPoint>>)result).GetAwaiter().GetResult();
             source = r.Item2;
             return r.Item1;
+        }
+
+        /// <summary>Closes the port; a pending receive then ends with an error.</summary>
+        public void Dispose()
+        {
+            if (socket != null)
+            {
+                socket.Close();
+            }
         }
     }
 }

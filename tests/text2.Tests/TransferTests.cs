@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -111,6 +112,46 @@ namespace text2.Tests
                 Assert.Contains("btnConn(Button): 连接成功", output);
                 Assert.Equal(new[] { "?旧书", @"..\旧书不能发送", "旧书已经存在，不能发送", "删除成功旧书" }, pc.Result);
                 Assert.False(File.Exists(Path.Combine(phone.Store, "旧书.txt")));
+                // The PC has hung up, and the phone shows it.
+                Assert.Contains("btnConn(Button): 连接 {", Phone.Last(output));
+            }
+        }
+
+        /// <summary>Offers a book and sends it between its markers, the end marker alone.</summary>
+        static void Give(NetworkStream pc, string name, byte[] data, string start, string end)
+        {
+            Ask(pc, name + "/" + data.Length);
+            byte[] body = Encoding.Unicode.GetBytes(start).Concat(data).ToArray();
+            pc.Write(body, 0, body.Length);
+            Thread.Sleep(1000);
+            pc.Write(Encoding.Unicode.GetBytes(end), 0, 4);
+            Thread.Sleep(1000);
+        }
+
+        [Fact]
+        public void ABookThatCannotBeStoredIsReportedAndTheNextArrivesWhole()
+        {
+            using (var phone = new Phone())
+            {
+                byte[] text = Encoding.Unicode.GetPreamble().Concat(Encoding.Unicode.GetBytes(Books.Novel(30))).ToArray();
+                var listener = new TcpListener(IPAddress.Loopback, 52525);
+                listener.Start();
+                Task.Run(() =>
+                {
+                    using (TcpClient client = listener.AcceptTcpClient())
+                    {
+                        NetworkStream s = client.GetStream();
+                        Ask(s, "连接成功");
+                        // An EPUB that is no zip archive.
+                        Give(s, "坏书", Encoding.UTF8.GetBytes("不是压缩包"), "枫纙", "纙枫");
+                        Give(s, "好书", text, "蛗躀", "躀蛗");
+                    }
+                });
+                string output = phone.Run("tap 传书", "type txtHost 127.0.0.1", "tap btnConn", "wait 9000");
+                listener.Stop();
+
+                Assert.Contains("MessageBox: : \"坏书\"接收失败", output);
+                Assert.Equal(text, File.ReadAllBytes(Path.Combine(phone.Store, "好书.txt")));
             }
         }
     }
