@@ -76,6 +76,9 @@ namespace text2
         {
             ListBox l1 = sender as ListBox;
             int n1 = l1.SelectedIndex;
+            // As in Menu_list, a cleared selection (-1) names no bookmark.
+            if (n1 == -1)
+                return;
 
             sine_reader(n1);
         }

@@ -26,7 +26,13 @@ namespace text2
         }
         private void button1_Click(object sender, RoutedEventArgs e)
         {
+            // One download at a time, with its handler added once.
+            if (w1.IsBusy)
+            {
+                return;
+            }
             w1.OpenReadAsync(new Uri("http://10.10.0.213/jkl/rt.txt"));
+            w1.OpenReadCompleted -= new OpenReadCompletedEventHandler(w1_OpenReadCompleted);
             w1.OpenReadCompleted += new OpenReadCompletedEventHandler(w1_OpenReadCompleted);
         }
 
@@ -40,7 +46,10 @@ namespace text2
                 // Read whole here: .NET's WebClient hands over the network stream itself, which,
                 // unlike the phone's buffered one, has no length and cannot seek.
                 var whole = new MemoryStream();
-                e.Result.CopyTo(whole);
+                using (Stream result = e.Result)
+                {
+                    result.CopyTo(whole);
+                }
                 b1 = whole.ToArray();
             }
             catch
@@ -50,10 +59,12 @@ namespace text2
 
 
             // CreateFile replaces any existing "rt.txt".
-            IsolatedStorageFileStream isoFileStream = i1.CreateFile("rt.txt");
-            isoFileStream.Write(b1, 0, b1.Length);
-            ApplicationTitle.Text = "保存成功";
-            isoFileStream.Close();
+            using (IsolatedStorageFileStream isoFileStream = i1.CreateFile("rt.txt"))
+            {
+                isoFileStream.Write(b1, 0, b1.Length);
+                ApplicationTitle.Text = "保存成功";
+                isoFileStream.Close();
+            }
             // Navigates only after the file is written and closed.
             this.NavigationService.Navigate(new Uri("/Menu_Page.xaml", UriKind.Relative));
         }
@@ -66,6 +77,11 @@ namespace text2
         {
                 using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication())
                 {
+                    // Until gg.epub is in the store there is nothing to list.
+                    if (!storage.FileExists(SavePathZip))
+                    {
+                        return;
+                    }
                     using (ZipInputStream s = new ZipInputStream(storage.OpenFile(SavePathZip, FileMode.Open)))
                     {
                         ZipEntry theEntry;
@@ -157,6 +173,7 @@ namespace text2
                 }
 
             }
+            reader.Close();
         }
     }
 }

@@ -102,10 +102,15 @@ namespace text2
 
         /// <summary>
         /// The clock is refreshed every 60,000 ms. "hh" is a 12-hour clock with no AM or PM.
+        /// Each load starts a new clock, so the one of an earlier load is stopped first.
         /// </summary>
         private void Event_Setting()
         {
             Timerg.Text = strT = System.DateTime.Now.ToString("hh:mm");
+            if (dt != null)
+            {
+                dt.Stop();
+            }
             dt = new DispatcherTimer();
             dt.Interval = new TimeSpan(0, 0, 0, 0, 1000 * 60);
             dt.Tick += new EventHandler(dt_Tick);
@@ -334,15 +339,12 @@ namespace text2
         }
         /// <summary>
         /// Taps right of x = 240 turn forward and taps left of it turn back. A tap exactly at 240
-        /// does nothing. The Last_ fields are a snapshot taken before the turn. AutoSaveBookStates,
-        /// bookmarks and the font and line height changes restore from that snapshot, not from the
-        /// live counters.
+        /// does nothing. The Last_ fields are a snapshot taken before the turn; a turn that is refused
+        /// leaves them. AutoSaveBookStates, bookmarks and the font and line height changes restore
+        /// from that snapshot, not from the live counters.
         /// </summary>
         private void NextOrLastPage(Point p1)
         {
-            Last_iCoverflg = iCoverflg;
-            Last_Ipageflg = Ipageflg;
-            Last_i = i;
             // Any zoom or pan left on the previous picture is reset before the page changes.
             if (comitemporary != null)
             {
@@ -358,6 +360,9 @@ namespace text2
                 {
                     return;
                 }
+                Last_iCoverflg = iCoverflg;
+                Last_Ipageflg = Ipageflg;
+                Last_i = i;
                 Page_Next();
                 if (iWhichPage == 1)
                 {
@@ -394,6 +399,9 @@ namespace text2
                 {
                     return;
                 }
+                Last_iCoverflg = iCoverflg;
+                Last_Ipageflg = Ipageflg;
+                Last_i = i;
                 // This moves i from one past the shown page to its first line, so Page_Last can
                 // draw the lines above it.
                 i -= nlineCount;
@@ -497,6 +505,8 @@ namespace text2
                 img.RenderTransform = comitemporary;
                 img.RenderTransformOrigin = point;
                 img.ManipulationDelta += new EventHandler<ManipulationDeltaEventArgs>(i1_ManipulationDelta);
+                // Touch is static and the back key removes the handler once, so it is added once.
+                Touch.FrameReported -= new TouchFrameEventHandler(Touch_FrameReported);
                 Touch.FrameReported += new TouchFrameEventHandler(Touch_FrameReported);
                 if (iCoverflg == 0)
                 {
@@ -634,6 +644,8 @@ namespace text2
                     img.RenderTransform = comitemporary;
                     img.RenderTransformOrigin = point;
                     img.ManipulationDelta += new EventHandler<ManipulationDeltaEventArgs>(i1_ManipulationDelta);
+                    // Touch is static and the back key removes the handler once, so it is added once.
+                    Touch.FrameReported -= new TouchFrameEventHandler(Touch_FrameReported);
                     Touch.FrameReported += new TouchFrameEventHandler(Touch_FrameReported);
                     if (iWhichPage == 2)
                     {
@@ -649,19 +661,20 @@ namespace text2
             }
             // At the end of the chapter, or for a chapter with no text once all its pictures are
             // shown, the state is cleared and the next chapter is loaded. Next_unZip then calls
-            // Page_Next again to draw its first page. On the last chapter nothing more is drawn.
+            // Page_Next again to draw its first page. On the last chapter nothing more is drawn
+            // and the state is kept, so a back turn still finds its lines.
             if (i >= lstring.Count || (lstring.Count == 0 && iCoverflg == lPicPath.Count))
             {
-                i = 0;
-                s1 = null;
-                lstring.Clear(); lPicPath.Clear();
-                iCoverflg = 0;
-                bar_power();
                 if (Ipageflg + 1 >= lCalog.Count)
                 {
                     SystemTray.IsVisible = false;
                     return;
                 }
+                i = 0;
+                s1 = null;
+                lstring.Clear(); lPicPath.Clear();
+                iCoverflg = 0;
+                bar_power();
                  Next_unZip(lCalog[++Ipageflg].Path);
                 ScheAllPer();
                 return;
@@ -1118,6 +1131,11 @@ namespace text2
 
         protected override void OnNavigatingFrom(System.Windows.Navigation.NavigatingCancelEventArgs e)
         {
+            // Without a book name only the BK_Latter notice was shown, so there is nothing to save.
+            if (App.sBookName == null)
+            {
+                return;
+            }
             AutoSaveBookStates();//自动保存阅读状态
         }
 
@@ -1230,17 +1248,30 @@ namespace text2
             {
                 // When there are more children than nlineCount, the start index skips the leading
                 // extra children, which are the pictures inserted at index 0.
-                for (int i = (two.Children.Count == nlineCount ? 0 : two.Children.Count - nlineCount); i < nlineCount; i++)
+                for (int i = (two.Children.Count == nlineCount ? 0 : two.Children.Count - nlineCount); i < two.Children.Count; i++)
                 {
                     TextBlock t = two.Children[i] as TextBlock;
                     t.TextDecorations = TextDecorations.Underline;
 
                 }
-                for (int i = (one.Children.Count == nlineCount ? 0 : one.Children.Count - nlineCount); i < nlineCount; i++)
+                for (int i = (one.Children.Count == nlineCount ? 0 : one.Children.Count - nlineCount); i < one.Children.Count; i++)
                 {
                     TextBlock t = one.Children[i] as TextBlock;
                     t.TextDecorations = TextDecorations.Underline;
 
+                }
+            }
+            else
+            {
+                for (int i = (two.Children.Count == nlineCount ? 0 : two.Children.Count - nlineCount); i < two.Children.Count; i++)
+                {
+                    TextBlock t = two.Children[i] as TextBlock;
+                    t.TextDecorations = null;
+                }
+                for (int i = (one.Children.Count == nlineCount ? 0 : one.Children.Count - nlineCount); i < one.Children.Count; i++)
+                {
+                    TextBlock t = one.Children[i] as TextBlock;
+                    t.TextDecorations = null;
                 }
             }
         }
@@ -1249,12 +1280,12 @@ namespace text2
             setS.FontColor = c1;
             TextBlock t;
             Brush bb = new SolidColorBrush(c1);
-            for (int i = (two.Children.Count == nlineCount ? 0 : two.Children.Count - nlineCount); i < nlineCount; i++)
+            for (int i = (two.Children.Count == nlineCount ? 0 : two.Children.Count - nlineCount); i < two.Children.Count; i++)
             {
                 t = two.Children[i] as TextBlock;
                 t.Foreground = bb;
             }
-            for (int i = (one.Children.Count == nlineCount ? 0 : one.Children.Count - nlineCount); i < nlineCount; i++)
+            for (int i = (one.Children.Count == nlineCount ? 0 : one.Children.Count - nlineCount); i < one.Children.Count; i++)
             {
                 t = one.Children[i] as TextBlock;
                 t.Foreground = bb;
@@ -1319,6 +1350,12 @@ namespace text2
             // Example: "37.50" with 400 new lines gives 15000 / 100 = 150. Parse and the ToString
             // in Schedule both use the current culture, so the decimal separator matches.
             i = (int)(double.Parse(sche) * lstring.Count) / 100;
+            // 100.00% is shown on the page that ends the chapter; it is drawn again from the
+            // chapter's last line, not from past the end, which would open the next chapter.
+            if (i > 0 && i >= lstring.Count)
+            {
+                i = lstring.Count - 1;
+            }
             Page_Next();
         }
         private void SaveBookSigh(object sender, EventArgs e)
@@ -1367,6 +1404,11 @@ namespace text2
             }
 
             Touch.FrameReported -= new TouchFrameEventHandler(Touch_FrameReported);
+            // Leaving by the back key ends the page, so its clock stops too.
+            if (dt != null)
+            {
+                dt.Stop();
+            }
             bar_power();
             _progressIndicator.Text = "退出中，正在保存阅读进度 请稍等一下...";
         }
@@ -1555,8 +1597,16 @@ namespace text2
                             if (spe == 1 && i == 0)
                             {
                                 spe = 0;
+                                try
+                                {
                               WriteableBitmap bitmep=  PictureDecoder.DecodeJpeg(fsInput);
                               lPicPath.Add(bitmep);
+                                }
+                                catch
+                                {
+                                    // PictureDecoder reads JPEG only; a picture in another format
+                                    // is left out and the chapter's text still loads.
+                                }
                               return;
                             }
                             if (i == 0)//打开
@@ -1645,7 +1695,9 @@ namespace text2
                                 catch
                                 {
                                     // Markup that does not parse as XML is first rewritten by
-                                    // HtmlAgilityPack as XML, then parsed the same way.
+                                    // HtmlAgilityPack as XML, then parsed the same way. The text
+                                    // the failed parse had already added is dropped first.
+                                    s1 = null;
                                     HtmlAgilityPack.HtmlDocument hd = new HtmlAgilityPack.HtmlDocument();
                                     hd.LoadHtml(tstr);
                                     hd.OptionOutputAsXml = true;
@@ -1659,7 +1711,7 @@ namespace text2
                                     int ik1 = tstr.IndexOf("//]]>//");
                                     if (ik != -1 && ik1 != -1 && ik < ik1)
                                     {
-                                        tstr = tstr.Substring(0, ik) + tstr.Substring(ik1 + 6);
+                                        tstr = tstr.Substring(0, ik) + tstr.Substring(ik1 + 7);
                                     }
                                     sd(ref tstr);
                                     var bytests = System.Text.Encoding.Unicode.GetBytes(tstr);
@@ -1781,6 +1833,8 @@ namespace text2
                                 }
                                 catch
                                 {
+                                    // The entries the failed parse had already added are dropped.
+                                    lCalog.Clear();
                                     HtmlAgilityPack.HtmlDocument hd = new HtmlAgilityPack.HtmlDocument();
                                     hd.LoadHtml(tstr);
                                     hd.OptionOutputAsXml = true;
@@ -1792,7 +1846,7 @@ namespace text2
                                     int ik1 = tstr.IndexOf("//]]>//");
                                     if (ik != -1 && ik1 != -1 && ik < ik1)
                                     {
-                                        tstr = tstr.Substring(0, ik) + tstr.Substring(ik1 + 6);
+                                        tstr = tstr.Substring(0, ik) + tstr.Substring(ik1 + 7);
                                     }
                                     sd(ref tstr);
                                     var bytests = System.Text.Encoding.Unicode.GetBytes(tstr);
@@ -1850,7 +1904,8 @@ namespace text2
         }
         /// <summary>
         /// Prepares chapter or NCX markup for XmlReader and XElement. It removes the first XML
-        /// declaration and the first DOCTYPE, and lowercases everything.
+        /// declaration and the first DOCTYPE, and lowercases the tags; the text, and markup that
+        /// starts with "<!" such as CDATA, keep their case.
         /// </summary>
         private void sd(ref string xml)
         {
@@ -1868,7 +1923,7 @@ namespace text2
                 var iindex3 = xml.IndexOf(">", iindex2);
                 xml = xml.Substring(0, iindex2) + xml.Substring(iindex3 + 1);
             }
-            xml = xml.ToLower();
+            xml = System.Text.RegularExpressions.Regex.Replace(xml, "<[^!>][^>]*>", m => m.Value.ToLower());
             // A default xmlns="..." becomes the plain attribute XMLNS, so elements have no
             // namespace and plain names like "img" match. Prefixed declarations such as xmlns:x
             // are turned back so their prefixes stay bound.
@@ -1940,6 +1995,7 @@ namespace text2
 
         /// <summary>
         /// Opens a chapter from its start. Picture children left on the panels are removed first.
+        /// The snapshot is set to that start too, so leaving or changing the font keeps the chapter.
         /// </summary>
         void Epop_menu_reader(int n1)
         {
@@ -1965,6 +2021,9 @@ namespace text2
                 }
             }
             Ipageflg = n1;
+            Last_iCoverflg = 0;
+            Last_Ipageflg = n1;
+            Last_i = 0;
             Next_unZip(lCalog[n1].Path);
 
             ScheAllPer();

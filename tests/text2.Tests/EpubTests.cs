@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using Xunit;
 
@@ -70,6 +72,51 @@ namespace text2.Tests
         }
 
         [Fact]
+        public void ARefusedTurnPastTheLastPageKeepsThePlaceAndTurnsBackFromIt()
+        {
+            using (Phone phone = WithBook())
+            {
+                phone.Run(Open, "tap 目录", "select Menu_list 2", "tap one 400 300", "back");
+                string[] screens = Phone.Screens(phone.Run(Open, "tap one 100 300"));
+                Assert.Equal("3/3(第三章)", Title(screens[0]));
+                Assert.Equal(new[] { "全书完" }, Phone.Rows(screens[0]).Select(r => r.Trim()));
+                Assert.Equal("2/3(第二章)", Title(screens[1]));
+            }
+        }
+
+        [Fact]
+        public void AChapterThatIsNotXmlOrHasCdataOrAPngIsReadOnce()
+        {
+            string epub = Books.Epub("杂.epub", "toc.ncx", false,
+                new[] { "一", "Text/a.html", "Text/a.html", "<p>前言</p><p>甲&nbsp;乙</p>" },
+                new[] { "二", "Text/b.html", "Text/b.html", "<script><![CDATA[var a = 1;]]></script><p><img src=\"../Images/p.png\"/></p><p>图后</p>" });
+            using (ZipArchive zip = ZipFile.Open(epub, ZipArchiveMode.Update))
+            using (Stream png = zip.CreateEntry("OEBPS/Images/p.png").Open())
+            {
+                png.Write(Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
+            }
+            using (var phone = new Phone())
+            {
+                phone.Put("杂.epub", File.ReadAllBytes(epub));
+                string[] screens = Phone.Screens(phone.Run("open /Epuber.xaml?BookName_Start=杂.epub", "tap 目录", "select Menu_list 1"));
+                Assert.Single(Phone.Rows(screens[0]), "前言");
+                Assert.Equal(new[] { "图后" }, Phone.Rows(screens[2]));
+            }
+        }
+
+        [Fact]
+        public void TheReaderBehindAForcedUpdateNoticeIsLeftWithoutSaving()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Serve(Books.Catalogue(1), "--force");
+                phone.Run();
+                Assert.Contains("== /Menu_Page.xaml", Phone.Last(phone.Run(Open, "back", "back")));
+                Assert.Null(phone.Settings["书.epub"]);
+            }
+        }
+
+        [Fact]
         public void AnEpubBookmarkIsAddedChosenAndDeleted()
         {
             using (Phone phone = WithBook())
@@ -91,6 +138,7 @@ namespace text2.Tests
                 string data = Directory.CreateDirectory(Path.Combine(Books.Dir, "web")).FullName;
                 Directory.CreateDirectory(Path.Combine(data, "jkl"));
                 File.WriteAllText(Path.Combine(data, "jkl", "rt.txt"), "下载的文件");
+                Assert.Contains("textBox(ListBox): empty", Phone.Last(phone.Run(Open, "tap 查看", "tap 目录")));
                 File.Copy(Path.Combine(phone.Store, "书.epub"), Path.Combine(phone.Store, "gg.epub"));
                 phone.Serve(data);
                 string[] screens = Phone.Screens(phone.Run(Open, "tap 查看", "tap 目录", "tap 信息", "tap 下载"));
