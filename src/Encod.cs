@@ -62,7 +62,7 @@ namespace text2
                 byte byte3 = 0;
                 byte byte4 = 0;
                 //保存当前Seek位置
-                long origPos = stream.Seek(0, SeekOrigin.Begin);
+                long origPos = stream.Position;
                 stream.Seek(0, SeekOrigin.Begin);
 
                 int nByte = stream.ReadByte();
@@ -90,7 +90,7 @@ namespace text2
                     targetEncoding = Encoding.Unicode;
                 }
 
-                stream.Seek(origPos, SeekOrigin.Begin);
+                stream.Seek(0, SeekOrigin.Begin);
                 //以UTF8格式字符流读取文件内容
                 byte[] bytes=new byte[100];
                 stream.Read(bytes,0,bytes.Length);

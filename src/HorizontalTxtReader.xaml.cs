@@ -427,6 +427,9 @@ namespace text2
         void set_ScheduleOne1(double l1)
         {
             ScrollViewer sc = FindChildOfType<ScrollViewer>(BookView);
+            lstring.Clear();
+            loffset.Clear();
+            BookView.Items.Clear();
             // 100 means the end of the book: the last chunk is read back from the file length.
             if (l1 == 100)
             {
@@ -438,9 +441,6 @@ namespace text2
                 DSchedule = this.Schedule(is4.Length);
                 return;
             }
-            lstring.Clear();
-            loffset.Clear();
-            BookView.Items.Clear();
             sc.ScrollToVerticalOffset(0);
             // Other values are percentages, since iJustEjump is 1.
             JumpAnyPosition(l1, 1);
@@ -471,6 +471,8 @@ namespace text2
         void set_go()
         {
             PopSetting.IsOpen = false;
+            // BookView_Hold stopped the clock while the settings were open.
+            dt.Start();
         }
         #endregion
         #region//回调函数
@@ -654,15 +656,20 @@ namespace text2
                 // EveryTimeReadPotion_End marks the end of this chunk; the scroll handler compares
                 // it to the file length to detect the end of the book.
                 EveryTimeReadPotion_End = is4.Position;                        //获取已经读取到的文件的索引
-                // The stream goes back to where the chunk started, and LastPage takes that as the
-                // first line's offset.
-                is4.Position = is4.Position - by1.Length;                    //把读取的指针重新置为读取前的状态
+                // The stream goes back to the chunk's first decoded byte, and LastPage takes that as
+                // the first line's offset.
+                is4.Position = is4.Position - by1.Length + i;                //把读取的指针重新置为第一个解码字符的位置
                 LastPage();                                                //首页
             }
 
             catch
             {
-                // Any exception in the jump, not only a bad percentage, ends in this message.
+                // Only a percentage jump can fall outside the file; any other failure to open or lay
+                // out the book is not hidden behind this message.
+                if (iJustEjump != 1)
+                {
+                    throw;
+                }
                 MessageBox.Show("请输入范围在0--100的数字,不然我没法知道你想到哪里啊");
             }
 
@@ -832,6 +839,13 @@ namespace text2
                                 kid = b + 1;
 
                             }
+                            else if (b > 0 && b + 2 == s1.Length)
+                            {
+                                // The following '\r' ends the chunk, so the loop step reaches it
+                                // and closes the chunk.
+                                str2 = s1.Substring(kid, b - kid);
+                                kid = b + 2;
+                            }
                             else if (b > 0 && s1[b + 1].ToString() == "\r")
                             {
                                 //过滤换行符
@@ -839,21 +853,21 @@ namespace text2
                                 kid = b + 2;
                                 // Skips the following '\r' and advances Length1 to match, so the
                                 // next offset lands past it.
-                                b += 2;
+                                b += 1;
                                 #region 增加偏移量
                                 if (E1 == EEncoding.BigUnicode || E1 == 0)
                                 {
-                                    Length1 += 4;
+                                    Length1 += 2;
                                 }
                                 else if (E1 == EEncoding.Utf8)
                                 {
                                     if (s1[b] < 127)
                                     {
-                                        Length1 += 2; ;
+                                        Length1 += 1; ;
                                     }
                                     else
                                     {
-                                        Length1 += 6;
+                                        Length1 += 3;
                                     }
                                 }
                                 else if (E1 == EEncoding.Gbk)
@@ -1175,6 +1189,11 @@ namespace text2
             
             settings["SettingALLBook"] = setS;//保存设置值
             settings.Save();
+            // The page is being left: the clock stops and the book file is released. bgin starts
+            // and opens both again if the page is shown again.
+            dt.Stop();
+            is4.Dispose();
+            is4 = null;
             
 
 
@@ -1225,6 +1244,7 @@ namespace text2
         private void CheckBookMarker(object sender, EventArgs e)
         {
             PopSetting.IsOpen = false;
+            dt.Start();
             this.ApplicationBar.IsVisible = false;
             PopBookMarker.IsOpen = true;
         }

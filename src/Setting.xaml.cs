@@ -441,8 +441,8 @@ namespace text2
                 double d1 = double.Parse(Schudle.Text);
 
               
-                // Only values above 100 are rejected here.
-                if (d1 > 100)
+                // Values above 100 or below 0 are rejected here.
+                if (d1 > 100 || d1 < 0)
                 {
                     MessageBox.Show("对不起 您输入的数值 超过了100  ，无法计算应该跳转的位置 ，请您输入0---100以内的数字");
                     return;

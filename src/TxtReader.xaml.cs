@@ -714,7 +714,7 @@ namespace text2
             s1 = ECurr.GetString(by1, start, by1.Length - start);
             EveryTimeReadPotion_End = is4.Position;
             //回退多读的字符
-            is4.Position = is4.Position - by1.Length;
+            is4.Position = is4.Position - by1.Length + start;
             textBlock1.Text = s1;
             LastPage();
             #endregion
@@ -740,8 +740,19 @@ namespace text2
             catch
             { 
                 // A decimal entry is truncated, for example "37.8" becomes 37%.
-                double a1=Double.Parse(textBox1.Text);
+                double a1;
+                if (!Double.TryParse(textBox1.Text, out a1))
+                {
+                    MessageBox.Show("请输入一个具体的数值");
+                    return;
+                }
                 l2=(long)a1;
+            }
+            // Only 0 to 100 names a place in the file.
+            if (l2 < 0 || l2 > 100)
+            {
+                MessageBox.Show("请输入范围在0--100的数字,不然我没法知道你想到哪里啊");
+                return;
             }
             ClearPageFlag();
             // 100% is read backward from the end of the file and the last page is shown, because a
@@ -904,27 +915,33 @@ namespace text2
                             s2 = s1.Substring(l2, j - l2 - 1);
                             l2 = j + 1;
                         }
+                        else if (j > 0 && j + 2 == s1.Length)
+                        {
+                            // The following \r ends the chunk, so the loop step reaches it and
+                            // closes the chunk.
+                            s2 = s1.Substring(l2, j - l2);
+                            l2 = j + 2;
+                        }
                         else if (j > 0 && s1[j + 1].ToString() == "\r")
                         {
                             s2 = s1.Substring(l2, j - l2);
                             l2 = j + 2;
-                            // Moves past the following \r and the character after it. Their width
-                            // is not added to the next line, and their byte counts are added here
-                            // instead of by the loop step.
-                            j = j + 2;
+                            // Moves past the following \r. Its width is not added to the next line,
+                            // and its byte count is added here instead of by the loop step.
+                            j = j + 1;
                             if (E1 == EEncoding.BigUnicode || E1 == EEncoding.Unicode)
                             {
-                                readposition = readposition + 4;
+                                readposition = readposition + 2;
                             }
                             else if (E1 == EEncoding.Utf8)
                             {
                                 if (s1[j] < 127)
                                 {
-                                    readposition = readposition + 2;
+                                    readposition = readposition + 1;
                                 }
                                 else
                                 {
-                                    readposition = readposition + 6;
+                                    readposition = readposition + 3;
                                 }
                             }
                             else if (E1 == EEncoding.Gbk)
@@ -1077,6 +1094,11 @@ namespace text2
                     MessageBox.Show("保存出错");
                 }
                 #endregion
+                // The page is being left: the clock stops and the book file is released. bgin
+                // starts and opens both again if the page is shown again.
+                dt.Stop();
+                is4.Dispose();
+                is4 = null;
             });
         }
 

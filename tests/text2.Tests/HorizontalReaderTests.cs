@@ -40,5 +40,19 @@ namespace text2.Tests
                 Assert.Equal(lines[140], Lines(again)[20]);
             }
         }
+
+        [Fact]
+        public void OneHundredInTheJumpBoxShowsTheEndOfTheBookAlone()
+        {
+            string text = Books.Novel(120);
+            using (var phone = new Phone())
+            {
+                phone.Put("卷.txt", Encoding.Unicode.GetPreamble().Concat(Encoding.Unicode.GetBytes(text)).ToArray());
+                string[] screens = Phone.Screens(phone.Run(Open, "hold BookView", "appbar 进度", "type Schudle 100", "tap 跳转", "scroll BookView 0"));
+                Assert.EndsWith(Lines(screens[4]).Values.Last(l => l.Trim() != ""), text.TrimEnd());
+                // The lines read before the jump are gone, so the list's top is near the end too.
+                Assert.DoesNotContain("第0段", Lines(screens[5])[0]);
+            }
+        }
     }
 }

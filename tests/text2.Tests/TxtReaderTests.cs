@@ -88,15 +88,20 @@ namespace text2.Tests
         }
 
         [Fact]
-        public void APercentageJumpsThereAndOneHundredShowsTheLastPage()
+        public void APercentageJumpsThereOneHundredShowsTheLastPageAndOtherEntriesAreRefused()
         {
             string text = Books.Novel(100);
             using (Phone phone = WithBook(text))
             {
-                string[] screens = Phone.Screens(phone.Run(Open, "type textBox1 50", "tap button2", "type textBox1 100", "tap button2"));
+                string[] screens = Phone.Screens(phone.Run(Open, "type textBox1 50", "tap button2", "type textBox1 100", "tap button2",
+                    "type textBox1 abc", "tap button2", "type textBox1 101", "tap button2", "type textBox1 -5", "tap button2"));
                 Assert.Contains("SChed_text(TextBlock): 50.00%", screens[2]);
                 Assert.Contains("SChed_text(TextBlock): 100.00%", screens[4]);
                 Assert.EndsWith(Phone.Rows(screens[4]).Last(r => r.Trim() != ""), text.TrimEnd());
+                Assert.StartsWith("\nMessageBox: : 请输入一个具体的数值\n", screens[6]);
+                Assert.StartsWith("\nMessageBox: : 请输入范围在0--100的数字", screens[8]);
+                Assert.StartsWith("\nMessageBox: : 请输入范围在0--100的数字", screens[10]);
+                Assert.Equal(Phone.Rows(screens[4]), Phone.Rows(screens[10]));
             }
         }
 
