@@ -126,7 +126,7 @@ namespace text2
                                         string str2 = Encoding.UTF8.GetString(bytes, 0, iiline);
                                         XML2 = str2;
                                     }
-                                    // sd lowercases the text, which is why every name test below
+                                    // sd lowercases the tags, which is why every name test below
                                     // uses lowercase.
                                     sd(ref XML2);
                                     // sd leaves the text starting with '<', so the reader can tell
@@ -284,7 +284,7 @@ namespace text2
         }
         /// <summary>
         /// Parses with HtmlAgilityPack, saves back out as XML, strips the first &lt;?xml ...&gt;
-        /// and &lt;!DOCTYPE ...&gt;, then lowercases everything, labels and paths included.
+        /// and &lt;!DOCTYPE ...&gt;, then lowercases the tags, paths included; labels keep their case.
         /// </summary>
         static void sd(ref string xml)//格式化字符串
         {
@@ -307,7 +307,7 @@ namespace text2
                 int eindex1 = xml.IndexOf(">", sindex1);
                 xml = xml.Substring(0, sindex1) + xml.Substring(eindex1 + 1);
             }
-            xml = xml.ToLower();
+            xml = System.Text.RegularExpressions.Regex.Replace(xml, "<[^!>][^>]*>", m => m.Value.ToLower());
             // After lowercasing, every "xmlns" becomes "XMLNS", and the next line turns "XMLNS:"
             // back. So only default-namespace declarations stay as a plain "XMLNS=" attribute, and
             // elements are read with no namespace.
