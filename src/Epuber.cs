@@ -291,6 +291,11 @@ namespace text2
             {
                 return;
             }
+            // Loaded runs again when the page is shown again, e.g. back from EpubReader: the
+            // chapter read on the earlier visit goes first.
+            s1 = null;
+            lstring.Clear();
+            lPicPath.Clear();
              CheckFile(lCalog[Ipageflg].Path);
             Page_Next();
             ScheAllPer();

@@ -254,6 +254,10 @@ namespace text2
 
             #region GetEncoding,TextBlockAndUI
             // Rows must exist before the first read, because layout uses their width and count.
+            // Loaded runs again when the page is shown again, e.g. back from the shelf: the rows
+            // and lines of the earlier visit go first.
+            two.Children.Clear();
+            ClearPageFlag();
             TextBlock_Show();
             
             JumpAnyPosition(Position, 0);

@@ -47,9 +47,12 @@ namespace text2.Tests
                 Assert.Contains("(Image): picture 90x120", screens[turn]);
                 Assert.Equal("书.epub", (string)phone.Settings["READHISTORY_ALLBOOKNAME"]["$values"][0]);
 
-                string again = Phone.Screens(phone.Run(Open))[0];
-                Assert.Equal("2/3(第二章)", Title(again));
-                Assert.Equal(Phone.Rows(screens[6]), Phone.Rows(again));
+                string[] again = Phone.Screens(phone.Run(Open, "tap 查看", "back"));
+                Assert.Equal("2/3(第二章)", Title(again[0]));
+                Assert.Equal(Phone.Rows(screens[6]), Phone.Rows(again[0]));
+                // Back from the look-into page the chapter is not read a second time.
+                Assert.Equal(Phone.Rows(again[0]), Phone.Rows(again[2]));
+                Assert.Equal(Phone.Shown(again[0], "SChed_text"), Phone.Shown(again[2], "SChed_text"));
             }
         }
 

@@ -34,8 +34,10 @@ namespace text2.Tests
                 Assert.Equal(Phone.Shown(first[3], "SChed_text"), Phone.Shown(first[4], "per"));
                 Assert.Equal("书.txt", (string)phone.Settings["READHISTORY_ALLBOOKNAME"]["$values"][0]);
 
-                string again = Phone.Screens(phone.Run(Open))[0];
-                Assert.Equal(left, Phone.Rows(again));
+                string[] again = Phone.Screens(phone.Run(Open, "tap 书架", "back"));
+                Assert.Equal(left, Phone.Rows(again[0]));
+                // Back from the shelf the page is shown again as it was left.
+                Assert.Equal(left, Phone.Rows(again[2]));
             }
         }
 
