@@ -344,9 +344,11 @@ namespace text2
         }
         /// <summary>
         /// Taps right of x = 240 turn forward and taps left of it turn back. A tap exactly at 240
-        /// does nothing. The Last_ fields are a snapshot taken before the turn; a turn that is refused
-        /// leaves them. AutoSaveBookStates, bookmarks and the font and line height changes restore
-        /// from that snapshot, not from the live counters.
+        /// does nothing. The Last_ fields are a snapshot from which Page_Next draws the page shown:
+        /// taken before a forward turn, of the page Page_Last draws on a back turn, and of the first
+        /// page of a chapter that Page_Next opens; a turn that is refused leaves them.
+        /// AutoSaveBookStates, bookmarks and the font and line height changes restore from that
+        /// snapshot, not from the live counters.
         /// </summary>
         private void NextOrLastPage(Point p1)
         {
@@ -404,9 +406,6 @@ namespace text2
                 {
                     return;
                 }
-                Last_iCoverflg = iCoverflg;
-                Last_Ipageflg = Ipageflg;
-                Last_i = i;
                 // This moves i from one past the shown page to its first line, so Page_Last can
                 // draw the lines above it.
                 i -= nlineCount;
@@ -498,6 +497,10 @@ namespace text2
             {
 
                 --iCoverflg;
+                // The snapshot names this picture, so Page_Next draws it again.
+                Last_iCoverflg = iCoverflg;
+                Last_Ipageflg = Ipageflg;
+                Last_i = 0;
                 Image img = new Image();
                 img.Width = one.Width;
                 img.Height = one.Height;
@@ -566,6 +569,10 @@ namespace text2
                 }
                 iLine--;
             }
+            // The snapshot names this page by its first line, so Page_Next draws it again.
+            Last_iCoverflg = iCoverflg;
+            Last_Ipageflg = Ipageflg;
+            Last_i = i - nlineCount;
         }
         /// <summary>
         /// Example: the third of 10 chapters shows "3/10(title)".
@@ -660,14 +667,18 @@ namespace text2
                     {
                         one.Children.Insert(0, img);
                     }
+                    // The pictures come before the chapter's text, so the place shown is its start;
+                    // a font change starts from it.
+                    DSchedule = Schedule(0);
                     ++iCoverflg;
                     return;
                 }
             }
             // At the end of the chapter, or for a chapter with no text once all its pictures are
             // shown, the state is cleared and the next chapter is loaded. Next_unZip then calls
-            // Page_Next again to draw its first page. On the last chapter nothing more is drawn
-            // and the state is kept, so a back turn still finds its lines.
+            // Page_Next again to draw its first page, and the snapshot names that page. On the last
+            // chapter nothing more is drawn and the state is kept, so a back turn still finds its
+            // lines.
             if (i >= lstring.Count || (lstring.Count == 0 && iCoverflg == lPicPath.Count))
             {
                 if (Ipageflg + 1 >= lCalog.Count)
@@ -681,6 +692,9 @@ namespace text2
                 iCoverflg = 0;
                 bar_power();
                  Next_unZip(lCalog[++Ipageflg].Path);
+                Last_iCoverflg = 0;
+                Last_Ipageflg = Ipageflg;
+                Last_i = 0;
                 ScheAllPer();
                 return;
             }
@@ -909,6 +923,10 @@ namespace text2
                 return;
             }
             i = (int)((lstring.Count * (l1 / 100)));
+            // As before a forward turn, the snapshot names the page about to be drawn.
+            Last_iCoverflg = iCoverflg;
+            Last_Ipageflg = Ipageflg;
+            Last_i = i;
             Page_Next();
         }
 

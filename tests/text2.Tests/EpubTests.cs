@@ -80,10 +80,29 @@ namespace text2.Tests
             using (Phone phone = WithBook())
             {
                 phone.Run(Open, "tap 目录", "select Menu_list 2", "tap one 400 300", "back");
-                string[] screens = Phone.Screens(phone.Run(Open, "tap one 100 300"));
+                string[] screens = Phone.Screens(phone.Run(Open, "tap one 100 300", "back"));
                 Assert.Equal("3/3(第三章)", Title(screens[0]));
                 Assert.Equal(new[] { "全书完" }, Phone.Rows(screens[0]).Select(r => r.Trim()));
                 Assert.Equal("2/3(第二章)", Title(screens[1]));
+                // The page a back turn shows, text or picture, is the one the book reopens on.
+                string[] again = Phone.Screens(phone.Run(Open, "tap one 100 300", "back", Open));
+                Assert.Equal(Phone.Rows(screens[1]), Phone.Rows(again[0]));
+                Assert.Contains("(Image): picture 90x120", again[1]);
+                Assert.Contains("(Image): picture 90x120", again[3]);
+            }
+        }
+
+        [Fact]
+        public void AFontChangeAfterATurnIntoAChapterAndAJumpKeepThePageShown()
+        {
+            using (Phone phone = WithBook())
+            {
+                string[] screens = Phone.Screens(phone.Run(new[] { Open }.Concat(Forward(5)).Concat(new[] { "tap settingmenu", "appbar 字体", "tap 30", "back", "tap two 400 300", "tap one 400 300" }).ToArray()));
+                Assert.Contains("(Image): picture 90x120", screens[9]);
+                Assert.Equal(new[] { "图前", "图后" }, Phone.Rows(screens[10]).Select(r => r.Trim()).Where(r => r != ""));
+                Assert.Equal("3/3(第三章)", Title(screens[11]));
+                screens = Phone.Screens(phone.Run(Open, "tap 目录", "select Menu_list 0", "tap settingmenu", "appbar 进度", "slide slider1 50", "back", "back", Open));
+                Assert.Equal("50.00%", Phone.Shown(screens[8], "SChed_text"));
             }
         }
 
