@@ -25,7 +25,7 @@ namespace text2
     /// </summary>
     public delegate void Schedule(double l1, int n1 = 1);
     public delegate void Schedule2(double l1, int n1 = 0);
-    public delegate void Scheduleddddddd(double l1);
+    public delegate void SchedulePercent(double l1);
     public delegate void ShowDialog(bool isShow);
     public delegate void ShowInfo(string value, double d1);
     public delegate void ShowTotal(string value);

@@ -109,13 +109,13 @@ namespace text2
                                             if (reader.Name == "metadata")
                                             {
 
-                                                XmlReader kk3 = reader.ReadSubtree();
-                                                while (kk3.Read())
+                                                XmlReader metadata = reader.ReadSubtree();
+                                                while (metadata.Read())
                                                 {
-                                                    if (kk3.NodeType == XmlNodeType.Text)
+                                                    if (metadata.NodeType == XmlNodeType.Text)
                                                     {
 
-                                                        TextBlock l1 = new TextBlock { Text = kk3.Value, TextWrapping = TextWrapping.Wrap };
+                                                        TextBlock l1 = new TextBlock { Text = metadata.Value, TextWrapping = TextWrapping.Wrap };
                                                         // sbook is a field, so text from each tap is added
                                                         // to what earlier taps left.
                                                         sbook += l1.Text + '\n';
@@ -159,13 +159,13 @@ namespace text2
                 if (reader.Name == "metadata")
                 {
 
-                    XmlReader kk3 = reader.ReadSubtree();
-                    while (kk3.Read())
+                    XmlReader metadata = reader.ReadSubtree();
+                    while (metadata.Read())
                     {
-                        if (kk3.NodeType == XmlNodeType.Text)
+                        if (metadata.NodeType == XmlNodeType.Text)
                         {
 
-                            TextBlock l1 = new TextBlock { Text = kk3.Value, TextWrapping = TextWrapping.Wrap };
+                            TextBlock l1 = new TextBlock { Text = metadata.Value, TextWrapping = TextWrapping.Wrap };
 
                             lbxCarmakers.Items.Add(l1);
                         }

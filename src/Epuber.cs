@@ -957,7 +957,7 @@ namespace text2
             // Example: one.Width 400 gives 370. With ChineseWidth 25, the 15th CJK character
             // brings fd to 375, which is at least 370 and not equal to it. That character is
             // pushed back, so the line keeps 14 characters.
-            double dlineheigh = one.Width - 30;
+            double dlineWidth = one.Width - 30;
             double fd = 0;
             int iNextEie = 0;
             long offset1 = 0;
@@ -1020,7 +1020,7 @@ namespace text2
                     LEventReadFileSize = 20000;
                     break;
                 }
-                if (fd >= dlineheigh || s1[s] == '\n')
+                if (fd >= dlineWidth || s1[s] == '\n')
                 {
                     string s2 = null;
                     if (s1[s] == '\n')
@@ -1102,7 +1102,7 @@ namespace text2
                         // next pass starts the new line with that character. Only an exact fit (fd
                         // equal to the width) keeps it.
                         s2 = s1.Substring(iNextEie, s - iNextEie);
-                        if (fd != dlineheigh)
+                        if (fd != dlineWidth)
                         {
                             if (E1 == EEncoding.BigUnicode || E1 == EEncoding.Unicode)
                             {
@@ -1649,10 +1649,10 @@ namespace text2
                                     var str1 = Encoding.UTF8.GetString(b1, 0, r);
                                     tstr = str1;
                                 }
-                                // sd lowercases tags and removes the default namespace. That is
+                                // FormatXml lowercases tags and removes the default namespace. That is
                                 // what lets the element names "body", "img", "navpoint" and
                                 // "navlabel" below match.
-                                sd(ref tstr);
+                                FormatXml(ref tstr);
                                 try
                                 {
                                     var bytests = System.Text.Encoding.Unicode.GetBytes(tstr);
@@ -1736,7 +1736,7 @@ namespace text2
                                     {
                                         tstr = tstr.Substring(0, ik) + tstr.Substring(ik1 + 7);
                                     }
-                                    sd(ref tstr);
+                                    FormatXml(ref tstr);
                                     var bytests = System.Text.Encoding.Unicode.GetBytes(tstr);
                                     MemoryStream str = new MemoryStream(bytests);
                                     XmlReaderSettings settings = new XmlReaderSettings();
@@ -1802,7 +1802,7 @@ namespace text2
                                     var str1 = Encoding.UTF8.GetString(b1, 0, r);
                                     tstr = str1;
                                 }
-                                sd(ref tstr);
+                                FormatXml(ref tstr);
                                 try
                                 {
                                     var bytests = System.Text.Encoding.Unicode.GetBytes(tstr);
@@ -1871,7 +1871,7 @@ namespace text2
                                     {
                                         tstr = tstr.Substring(0, ik) + tstr.Substring(ik1 + 7);
                                     }
-                                    sd(ref tstr);
+                                    FormatXml(ref tstr);
                                     var bytests = System.Text.Encoding.Unicode.GetBytes(tstr);
                                     MemoryStream str = new MemoryStream(bytests);
                                     XmlReaderSettings settings = new XmlReaderSettings();
@@ -1930,7 +1930,7 @@ namespace text2
         /// declaration and the first DOCTYPE, and lowercases the tags; the text, and markup that
         /// starts with "<!" such as CDATA, keep their case.
         /// </summary>
-        private void sd(ref string xml)
+        private void FormatXml(ref string xml)
         {
 
 

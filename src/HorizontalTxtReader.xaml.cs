@@ -417,7 +417,7 @@ namespace text2
             set.ver = false;
             PopSetting.Child = set;
             set.bk += new BkGround(Background_Image);//设置背景
-            set.ScheduleOne1 += new Scheduleddddddd(set_ScheduleOne1);//进度条拉动时候的显示。
+            set.ScheduleOne1 += new SchedulePercent(set_ScheduleOne1);//进度条拉动时候的显示。
             set.go += new GoOutStory(set_go);//页面的切换底部的按钮事件
         }
         /// <summary>
@@ -1328,7 +1328,7 @@ namespace text2
 
         private void Schedule1_Click(object sender, EventArgs e)
         {
-            set.Scheduledddddddd();
+            set.ScheduleJump();
             set.Comeon.Begin();
         }
     }

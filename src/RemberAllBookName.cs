@@ -126,10 +126,10 @@ namespace text2
                                         string str2 = Encoding.UTF8.GetString(bytes, 0, iiline);
                                         XML2 = str2;
                                     }
-                                    // sd lowercases the tags, which is why every name test below
+                                    // FormatXml lowercases the tags, which is why every name test below
                                     // uses lowercase.
-                                    sd(ref XML2);
-                                    // sd leaves the text starting with '<', so the reader can tell
+                                    FormatXml(ref XML2);
+                                    // FormatXml leaves the text starting with '<', so the reader can tell
                                     // these UTF-16 bytes apart without a byte-order mark.
                                     Byte[] by2 = System.Text.Encoding.Unicode.GetBytes(XML2);
                                     MemoryStream ms2 = new MemoryStream(by2);
@@ -142,7 +142,7 @@ namespace text2
                                     XmlReader xml2 = XmlReader.Create(ms2, settings2);
                                     while (xml2.Read())
                                     {
-                                        // Each name is also matched in the prefixed form that sd's
+                                        // Each name is also matched in the prefixed form that FormatXml's
                                         // conversion produces.
                                         if (xml2.Name == "navpoint" || xml2.Name == "_ncx3a_navpoint")
                                         {
@@ -286,7 +286,7 @@ namespace text2
         /// Parses with HtmlAgilityPack, saves back out as XML, strips the first &lt;?xml ...&gt;
         /// and &lt;!DOCTYPE ...&gt;, then lowercases the tags, paths included; labels keep their case.
         /// </summary>
-        static void sd(ref string xml)//格式化字符串
+        static void FormatXml(ref string xml)//格式化字符串
         {
             HtmlDocument htmldoc = new HtmlDocument();
             htmldoc.LoadHtml(xml);

@@ -17,7 +17,7 @@ namespace text2
         public int menuCout { get; set; }
 
         public event Schedule ScheduleOne;
-        public event Scheduleddddddd ScheduleOne1;
+        public event SchedulePercent ScheduleOne1;
         public event Underline u1;
 
         public event FontColor f1;
@@ -143,7 +143,7 @@ namespace text2
             canvas.Children.Add(BK);
             canvas.Children.Add(Bkgrd);
         }
-        public void Scheduledddddddd()
+        public void ScheduleJump()
         {
             canvas.Children.Clear();
             canvas.Children.Add(button1);

@@ -180,17 +180,17 @@ namespace text2
                 bReadStyle = (bool)settings["shadowOrnone"];
             }
             long Position=0;
-            string a100_2;
+            string bookname;
             try
             {
                 // The indexer throws when the key is missing, which leaves the book name from the
                 // earlier visit.
-                a100_2 = this.NavigationContext.QueryString["BookName_Start"];
-                App.sBookName = a100_2;
+                bookname = this.NavigationContext.QueryString["BookName_Start"];
+                App.sBookName = bookname;
             }
             catch
             {
-                a100_2 = null;
+                bookname = null;
             }
 
             #endregion
