@@ -43,8 +43,8 @@ namespace text2
             Brush b;b=new SolidColorBrush(Colors.DarkGray);
             h1.Background = b;
            Thickness p;p=new Thickness();
-           p.Left=(double)-300;
-            p.Top=(double)-300;
+           p.Left=-300;
+            p.Top=-300;
             h1.Margin = p;
             grid1.Children.Add(h1);
             BitmapImage bi;
@@ -58,8 +58,8 @@ namespace text2
               b=new SolidColorBrush(Colors.Blue);
             h2.Background = b;
           
-           p.Left=(double)200;
-            p.Top=(double)-300;
+           p.Left=200;
+            p.Top=-300;
             h2.Margin = p;
             grid1.Children.Add(h2);
             bi = new BitmapImage(new Uri("StaticImage/12.jpg", UriKind.Relative));
@@ -72,8 +72,8 @@ namespace text2
               b=new SolidColorBrush(Colors.Green);
             h3.Background = b;
             
-           p.Left=(double)-300;
-            p.Top=(double)300;
+           p.Left=-300;
+            p.Top=300;
             h3.Margin = p;
             grid1.Children.Add(h3);
             bi = new BitmapImage(new Uri("StaticImage/12.jpg", UriKind.Relative));
@@ -97,8 +97,8 @@ namespace text2
             HubTile h1 = grid1.Children[0] as HubTile;
             
            Thickness p;p=new Thickness();
-            p.Left=(double)310;
-            p.Top=(double)-290;
+            p.Left=310;
+            p.Top=-290;
             h1.Margin = p;
             h1.Opacity = 0.4;
         }
@@ -113,8 +113,8 @@ namespace text2
         {
             HubTile h1 = grid1.Children[0] as HubTile;
             Thickness p;p=new Thickness();
-            p.Left=(double)-300;
-            p.Top=(double)-300;
+            p.Left=-300;
+            p.Top=-300;
             h1.Margin = p;
             h1.Opacity = 1;
             NavigationService.Navigate(new Uri("/TxtReader.xaml?BookName_Start=nihao.txt", UriKind.Relative));
@@ -124,8 +124,8 @@ namespace text2
         {
             HubTile h1 = grid1.Children[0] as HubTile;
             Thickness p; p = new Thickness();
-            p.Left = (double)-290;
-            p.Top = (double)-290;
+            p.Left = -290;
+            p.Top = -290;
             h1.Margin = p;
             h1.Opacity = 0.4;
         }

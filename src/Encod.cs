@@ -124,7 +124,7 @@ namespace text2
             //判断前面的字符
             for (j = 0; j < 5; j++)
             {
-                int u = (int)abytes[i] & 0xFF;
+                int u = abytes[i] & 0xFF;
                 if ((u & 0xBF) != u)
                 {
                     break;
@@ -136,7 +136,7 @@ namespace text2
             while (i < abytes.Length)
             {
                 //获取下一个字符
-                int uc = (int)abytes[i++] & 0xFF;
+                int uc = abytes[i++] & 0xFF;
                 if ((uc & 0x7f) == uc)
                 {
                     ucsLength = 0;
@@ -169,7 +169,7 @@ namespace text2
                 //判断余下的字符
                 for (j = 0; j < ucsLength && i < abytes.Length; j++)
                 {
-                    uc = (int)abytes[i++] & 0xFF;
+                    uc = abytes[i++] & 0xFF;
                     if ((uc & 0xBF) != uc)
                     {
                         return false;

@@ -87,7 +87,7 @@ namespace text2
             // The menu item inherits the bookmark row's DataContext, so the row's position comes
             // from its container, not from SelectedIndex.
             ListBoxItem container = BookSign_list.ItemContainerGenerator.ContainerFromItem
-            (((FrameworkElement)(sender as Microsoft.Phone.Controls.MenuItem)).DataContext) as ListBoxItem;
+            ((sender as Microsoft.Phone.Controls.MenuItem).DataContext) as ListBoxItem;
             int n1 = BookSign_list.ItemContainerGenerator.IndexFromContainer(container);
             // IndexFromContainer gives -1 when no container matches, as with a null container.
             if (n1 < 0)

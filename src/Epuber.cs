@@ -583,7 +583,7 @@ namespace text2
         }
         private string Schedule(int LstringPosition = 0)
         {
-            return (SChed_text.Text = ((double)LstringPosition / (double)lstring.Count * 100).ToString("0.00") + "%");
+            return (SChed_text.Text = ((double)LstringPosition / lstring.Count * 100).ToString("0.00") + "%");
         }
 
         void Next_unZip(object o1)
@@ -853,7 +853,7 @@ namespace text2
             }
             else
             {
-                t1.LineHeight = (double)(t1.FontSize + (t1.FontSize / 5) + 10);
+                t1.LineHeight = t1.FontSize + (t1.FontSize / 5) + 10;
             }
             double dHeigh = t1.ActualHeight;
             ChineseWidth = t1.ActualWidth;
@@ -1245,7 +1245,7 @@ namespace text2
                     {
                         for (int i = 0; i < by1.Length; i++)
                         {
-                            int nChar = (int)by1[i];
+                            int nChar = by1[i];
 
                             if (nChar < 127)
                             {

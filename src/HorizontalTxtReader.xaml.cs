@@ -223,7 +223,7 @@ namespace text2
         {
             // 1500 of 6000 bytes gives "25.00%". A zero-length file yields NaN, not an exception,
             // since this is double division.
-            double d1 = ((double)l1 / (double)is4.Length) * 100;
+            double d1 = ((double)l1 / is4.Length) * 100;
 
             DSchedule = d1.ToString("0.00") + "%";
             return SChed_text.Text = d1.ToString("0.00") + "%";
@@ -1293,14 +1293,14 @@ namespace text2
                 
                 ScrollViewer sc = FindChildOfType<ScrollViewer>(BookView);
                 // Never scrolls past the scroll bar's maximum or above 0.
-                if (((double)sc.VerticalOffset + (double)b) > h)
+                if ((sc.VerticalOffset + b) > h)
                 {
-                    sc.ScrollToVerticalOffset((double)h);
+                    sc.ScrollToVerticalOffset(h);
                 }
                 else
                 {
 
-                    sc.ScrollToVerticalOffset((double)sc.VerticalOffset + (double)b);
+                    sc.ScrollToVerticalOffset(sc.VerticalOffset + b);
                 }
 
             }
@@ -1308,10 +1308,10 @@ namespace text2
             {
                 ScrollViewer sc = FindChildOfType<ScrollViewer>(BookView);
                 //计算现在的位置
-                double offsetHeight = ((double)sc.VerticalOffset - (double)b);
+                double offsetHeight = (sc.VerticalOffset - b);
                 if (offsetHeight < 0)
                 {
-                    sc.ScrollToVerticalOffset((double)0);
+                    sc.ScrollToVerticalOffset(0);
                 }
                 else
                 {

@@ -199,7 +199,7 @@ namespace text2
                                 var temp = e.BytesTransferred - 4;
                                 Buffer.BlockCopy(e.Buffer, 4, tempData, tempLength, temp);
                                 tempLength += temp;
-                                showInfo("\"" + fileName + "\"正在传送... " + (((double)tempLength / (double)fileSize) * 100.00).ToString("0.00") + "%", ((double)tempLength / (double)fileSize) * 100.00);
+                                showInfo("\"" + fileName + "\"正在传送... " + (((double)tempLength / fileSize) * 100.00).ToString("0.00") + "%", ((double)tempLength / fileSize) * 100.00);
                                 if (tempLength == fileSize + 4)
                                 {
                                     tempLength = fileSize;
@@ -212,7 +212,7 @@ namespace text2
                                 var temp = e.BytesTransferred - 4;
                                 Buffer.BlockCopy(e.Buffer, 4, tempData, tempLength, temp);
                                 tempLength += temp;
-                                showInfo("\"" + fileName + "\"正在传送... " + (((double)tempLength / (double)fileSize) * 100.00).ToString("0.00") + "%", ((double)tempLength / (double)fileSize) * 100.00);
+                                showInfo("\"" + fileName + "\"正在传送... " + (((double)tempLength / fileSize) * 100.00).ToString("0.00") + "%", ((double)tempLength / fileSize) * 100.00);
                                 if (tempLength == fileSize + 4)
                                 {
                                     tempLength = fileSize;
@@ -226,16 +226,16 @@ namespace text2
                                 {
                                     Buffer.BlockCopy(e.Buffer, 0, tempData, tempLength, bb - 4);
                                     tempLength += bb - 4;
-                                    showInfo("\"" + fileName + "\"正在传送... " + (((double)tempLength / (double)fileSize) * 100.00).ToString("0.00") + "%", ((double)tempLength / (double)fileSize) * 100.00);
-                                    showInfo("\"" + fileName + "\"正在传送... " + "100%", ((double)tempLength / (double)fileSize) * 100.00);
+                                    showInfo("\"" + fileName + "\"正在传送... " + (((double)tempLength / fileSize) * 100.00).ToString("0.00") + "%", ((double)tempLength / fileSize) * 100.00);
+                                    showInfo("\"" + fileName + "\"正在传送... " + "100%", ((double)tempLength / fileSize) * 100.00);
                                     WriteFile(fileName);
                                 }
                                 else if (System.Text.Encoding.Unicode.GetString(e.Buffer, e.BytesTransferred - 4, 4) == "纙枫")
                                 {
                                     Buffer.BlockCopy(e.Buffer, 0, tempData, tempLength, bb - 4);
                                     tempLength += bb - 4;
-                                    showInfo("\"" + fileName + "\"正在传送... " + (((double)tempLength / (double)fileSize) * 100.00).ToString("0.00") + "%", ((double)tempLength / (double)fileSize) * 100.00);
-                                    showInfo("\"" + fileName + "\"正在传送... " + "100%", ((double)tempLength / (double)fileSize) * 100.00);
+                                    showInfo("\"" + fileName + "\"正在传送... " + (((double)tempLength / fileSize) * 100.00).ToString("0.00") + "%", ((double)tempLength / fileSize) * 100.00);
+                                    showInfo("\"" + fileName + "\"正在传送... " + "100%", ((double)tempLength / fileSize) * 100.00);
                                     WriteFile(fileName, true);
                                 }
 
@@ -243,7 +243,7 @@ namespace text2
                                 {
                                     Buffer.BlockCopy(e.Buffer, 0, tempData, tempLength, bb);
                                     tempLength += bb;
-                                    showInfo("\"" + fileName + "\"正在传送... " + (((double)tempLength / (double)fileSize) * 100.00).ToString("0.00") + "%", ((double)tempLength / (double)fileSize) * 100.00);
+                                    showInfo("\"" + fileName + "\"正在传送... " + (((double)tempLength / fileSize) * 100.00).ToString("0.00") + "%", ((double)tempLength / fileSize) * 100.00);
                                 }
                             }
                         }
@@ -354,20 +354,20 @@ namespace text2
             fileCount++;
             if (tempLength > (1024 * 1024))
             {
-                strl = Math.Round((double)tempLength / (1024.00 * 1024.00), 2) + "M";
+                strl = Math.Round(tempLength / (1024.00 * 1024.00), 2) + "M";
             }
             else
             {
-                strl = Math.Round((double)tempLength / (1024.00), 2) + "KB";
+                strl = Math.Round(tempLength / (1024.00), 2) + "KB";
             }
             var totalstr = "";
             if (totalSize > 1024 * 1024)
             {
-                totalstr = Math.Round((double)totalSize / (1024.00 * 1024.00), 2) + "M";
+                totalstr = Math.Round(totalSize / (1024.00 * 1024.00), 2) + "M";
             }
             else
             {
-                totalstr = Math.Round((double)totalSize / (1024.00), 2) + "KB";
+                totalstr = Math.Round(totalSize / (1024.00), 2) + "KB";
             }
 
             showTotal("已经传送" + fileCount + "个文件,节省流量" + totalstr);

@@ -833,7 +833,7 @@ namespace text2
                 // measured one at a time, and every other character counts as ChineseWidth. The
                 // byte counting below follows the same split: UTF-16 counts 2 bytes per character,
                 // UTF-8 counts 1 for ASCII and 3 otherwise, and GBK counts 1 or 2.
-                if (s1[j] < 127|| (int)s1[j]==0x201C ||(int)s1[j]==0x2018)
+                if (s1[j] < 127|| s1[j]==0x201C ||s1[j]==0x2018)
                 {
                     t1.Text = s1[j].ToString();
                     l1 += t1.ActualWidth;
