@@ -260,7 +260,6 @@ namespace text2
                     }
                     this.BackImage.Source = sp;
                 }
-                string fonts=this.setS.FontColor.ToString();
             }
             TextBlock_Show();
             // The saved position goes into both the live counters and the Last_ snapshot, so
@@ -855,7 +854,6 @@ namespace text2
             {
                 t1.LineHeight = t1.FontSize + (t1.FontSize / 5) + 10;
             }
-            double dHeigh = t1.ActualHeight;
             ChineseWidth = t1.ActualWidth;
             // Example: if the measured height is 40 and one.Height is 720, each page holds 18
             // lines.
@@ -966,7 +964,6 @@ namespace text2
                 if (s1[s] < 127 || s1[s] == 8220 || s1[s] == 8216)
                 {
                     t1.Text = s1[s].ToString();
-                    Double li = t1.ActualWidth;
                     fd += t1.ActualWidth;
                 }
                 else
@@ -1561,8 +1558,6 @@ namespace text2
             {
                 //读取手势
                 GestureSample gs = TouchPanel.ReadGesture();
-                double ww = TouchPanel.DisplayWidth;
-                TouchCollection touchCollection = TouchPanel.GetState();
                 GestureType gestureType = gs.GestureType;
                 if (gestureType == GestureType.Flick)
                 {
@@ -1609,7 +1604,6 @@ namespace text2
                 using (ZipInputStream fsInput = new ZipInputStream(i1.OpenFile(App.sBookName, System.IO.FileMode.Open)))
                 {
                     ZipEntry ze;
-                    int ss = 0;
                     while ((ze = fsInput.GetNextEntry()) != null)
                     {
                         if (ze != null)
@@ -1662,18 +1656,13 @@ namespace text2
                                     settings.IgnoreWhitespace = true;
                                     settings.IgnoreComments = true;
                                     XmlReader Reader = XmlReader.Create(str, settings);
-                                    int ss1 = 0;
                                     while (Reader.Read())
                                     {
-                                        ss1++;
-                                        XmlNodeType ty = Reader.NodeType;
-                                        string s = Reader.Name;
                                         if (Reader.Name == "body")
                                         {
                                             XmlReader body = Reader.ReadSubtree();
                                             while (body.Read())
                                             {
-                                                ss1++;
                                                 if (body.Name == "IMG")
                                                 {
                                                     s1 += body.GetAttribute("SRC") + '\n' + '\n';
@@ -1709,7 +1698,6 @@ namespace text2
                                     }
 
 
-                                    ss1.ToString();
                                     // LastPage runs after the pictures are loaded, because it
                                     // consumes s1 into lstring.
                                     LastPage();
@@ -1744,18 +1732,13 @@ namespace text2
                                     settings.IgnoreWhitespace = true;
                                     settings.IgnoreComments = true;
                                     XmlReader Reader = XmlReader.Create(str, settings);
-                                    int ss1 = 0;
                                     while (Reader.Read())
                                     {
-                                        ss1++;
-                                        XmlNodeType ty = Reader.NodeType;
-                                        string s55 = Reader.Name;
                                         if (Reader.Name == "body")
                                         {
                                             XmlReader body = Reader.ReadSubtree();
                                             while (body.Read())
                                             {
-                                                ss1++;
                                                 if (body.Name == "IMG")
                                                 {
                                                     s1 += body.GetAttribute("SRC") + '\n' + '\n';
@@ -1782,7 +1765,6 @@ namespace text2
                                         fsInput.Close();
                                         CheckFile(imgName, 1);
                                     }
-                                    ss1.ToString();
                                     LastPage();
                                     return;
                                 }
@@ -1812,10 +1794,8 @@ namespace text2
                                     settings.IgnoreWhitespace = true;
                                     settings.IgnoreComments = true;
                                     XmlReader Reader = XmlReader.Create(str, settings);
-                                    int ss1 = 0;
                                     while (Reader.Read())
                                     {
-                                        ss1++;
                                         if (Reader.Name == "navpoint")
                                         {
                                             Epubcatalog epcg1 = new Epubcatalog();
@@ -1879,11 +1859,9 @@ namespace text2
                                     settings.IgnoreWhitespace = true;
                                     settings.IgnoreComments = true;
                                     XmlReader Reader = XmlReader.Create(str, settings);
-                                    int ss1 = 0;
                                     while (Reader.Read())
                                     {
 
-                                        ss1++;
                                         if (Reader.Name == "navpoint")
                                         {
                                             Epubcatalog epcg1 = new Epubcatalog();
@@ -1917,9 +1895,6 @@ namespace text2
                                     return;
                                 }
                             }
-                            ss++;
-                            TextBlock t3 = new TextBlock();
-                            t3.Text = ze.Name;
                         }
                     }
                 }

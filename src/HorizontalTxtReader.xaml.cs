@@ -145,10 +145,6 @@ namespace text2
             //如果滚动条当前没有消失
             if (o1 != null && o2 != null)
             {
-                //获取listbox的滚动条值
-                ScrollViewer sc2 = FindChildOfType<ScrollViewer>(BookView);
-                double d9 = sc2.VerticalOffset;
-
                 //得到滚动条的高度比例
                 double o11 = (double)o1;
                 // Reading ahead starts once the top line is within 60 lines of the maximum.
@@ -163,7 +159,6 @@ namespace text2
 
                 //只修改定位信息
                 this.Schedule(l1);
-                string currs = lstring[d3];
                 if (ScheduleHeight < 0)
                 {
                     return;
@@ -192,7 +187,6 @@ namespace text2
                     Thread thread = new Thread(new ThreadStart(ReadFileNext));
                     thread.IsBackground = true;
                     thread.Start();
-                    long l2 = loffset[loffset.Count - 1];
                     
                 }
             }
@@ -234,8 +228,6 @@ namespace text2
         ///
         private void GestureListener_DragCompleted(object sender, DragCompletedGestureEventArgs e)
         {//回到顶部的时候，显示上一页
-            ScrollViewer sc2 = FindChildOfType<ScrollViewer>(BookView);
-            double d9 = sc2.VerticalOffset;
             ScrollViewer sc = FindChildOfType<ScrollViewer>(BookView);
 
             // Dragging only loads earlier text when the list is already at its top.
@@ -268,8 +260,6 @@ namespace text2
         //页面跳转到最上方
         private void button2_Click_1(object sender, RoutedEventArgs e)
         {
-            ScrollViewer sc2 = FindChildOfType<ScrollViewer>(BookView);
-            
             scrollBar1.SetValue(ScrollBar.ValueProperty, 0D);
 
         }
@@ -349,7 +339,6 @@ namespace text2
                 {
                     iJump = currSt.iLast_20_iPotion;//读取0-2o等于20行，fisrtline = 20
                 }
-                int c = currSt.Bookm.Count;
             }
 
 
@@ -375,7 +364,6 @@ namespace text2
                     BitmapImage bI = new BitmapImage(new Uri(fileDirectiory + setS.BK_Path + ".png", UriKind.Relative));
                     BackImage.Source = bI;
                 }
-                string cstr = setS.FontColor.ToString();
             }
             //跳转到之前的位置,并且计算最后一页
             JumpAnyPosition(iJump);
@@ -649,7 +637,6 @@ namespace text2
                 {
                     by1 = new byte[is4.Length - is4.Position];
                 }
-                double d1 = is4.Length;
                 is4.Read(by1, 0, by1.Length);                               
                 readFromPos((long)Position, ref i, E1, by1);                //重新计算起始位置
                 s1 = ECurr.GetString(by1, i, by1.Length - i);               //获取起始位置到结束位置的子字符串
@@ -718,7 +705,6 @@ namespace text2
                 if (s1[b] < 127)//如果在128一下，就认为是asi的字符，否则就认为是汉字
                 {
                     t1.Text = s1[b].ToString();
-                    float width = (float)t1.ActualWidth;
                     Linewidth += (float)t1.ActualWidth;//取ASI码的时候总长度加1
                 }
                 else
@@ -1282,7 +1268,6 @@ namespace text2
                 return;
             }
             TextBlock t1 = (TextBlock)BookView.Items[0];
-            double p1 = t1.ActualHeight;                       //单个文字所占有的大小，在这里是一行
             // Page step in lines. A 740 px list with 40 px lines gives 18 - 1 = 17, leaving one
             // line of overlap.
             int b = (int)(BookView.Height / t1.ActualHeight) - 1;

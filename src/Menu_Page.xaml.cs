@@ -551,7 +551,6 @@ namespace text2
             try
             {
                 string Bookname = this.h1.Title;
-                SaveSchedult save = new SaveSchedult();
                 StandardTileData m_standardTileData = new StandardTileData
                 {
                     Title = h1.Title,

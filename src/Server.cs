@@ -123,7 +123,7 @@ namespace text2
                 {
                     socketEventArg.SetBuffer(new Byte[MAX_BUFFER_SIZE], 0, MAX_BUFFER_SIZE);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     return "连接超时，请重新连接";
                 }
@@ -379,7 +379,6 @@ namespace text2
             tempData.Initialize();
             tempLength = 0;
             this.fileName = "";
-            fileNameTempSave = "";
             this.fileSize = 0;
             myIsolatedStorage.Dispose();
             var key = "IpConfig";
@@ -406,7 +405,7 @@ namespace text2
                     }
                     return false;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     return false;
                 }
@@ -449,7 +448,7 @@ namespace text2
                     _socket.Dispose();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             finally

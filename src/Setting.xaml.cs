@@ -278,10 +278,6 @@ namespace text2
 
                 // Brightness has no zero test, so a saved 0 is applied.
                 light.Value = setS.Dlight;
-                if (setS.FontColor != null)
-                {
-                    String ss1 = setS.FontColor.ToString();
-                }
             }
         }
 

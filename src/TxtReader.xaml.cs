@@ -203,7 +203,6 @@ namespace text2
             {
                 currSt = (SaveSchedult)settings[App.sBookName];
                 Position = currSt.iPosition;
-                int a1 = currSt.Bookm.Count;
             }
             #region getSetting
             if (settings.Contains("SettingALLBook"))
@@ -246,7 +245,6 @@ namespace text2
 
                     this.BackImage.Source = bki;
                 }
-                string strFC = setS.FontColor.ToString();
             }
             #endregion
 
@@ -561,7 +559,6 @@ namespace text2
                 j++;
                 i++;
             }
-            j = 0;
             #endregion
         }
         /// <summary>
@@ -584,7 +581,6 @@ namespace text2
             {
                 t1.LineHeight = t1.FontSize + t1.FontSize / 5 + 10;
             }
-            double ChineseHeight = t1.ActualHeight;
             this.ChineseWidth = t1.ActualWidth;
             // The row count is how many measured rows fit the panel height. For example, 600 / 40
             // = 15.
@@ -709,7 +705,6 @@ namespace text2
             {
                 by1 = new byte[is4.Length - is4.Position];
             }
-            long a100 = is4.Length;
             is4.Read(by1, 0, by1.Length);
 
             #region checkfirst?开头一个字符为某编码的引导字符则跳越一个字节？？？，？？
@@ -824,7 +819,6 @@ namespace text2
             int l2 = 0;
 
             long readposition = 0;
-            long EveryLinePosition = 0;
             readposition = this.is4.Position;
             loffset.Add(readposition);
             for (; ; )
@@ -1428,8 +1422,6 @@ namespace text2
             while (TouchPanel.IsGestureAvailable)
             {
                 GestureSample g = TouchPanel.ReadGesture();
-                int v1 = TouchPanel.DisplayWidth;
-                TouchPanelState v2 = TouchPanel.GetState();
                 GestureType g1 = g.GestureType;
                 if (g1 == GestureType.Flick)
                 {

@@ -24,18 +24,13 @@ namespace Microsoft.Xna.Framework.Input.Touch
         public Vector2 Delta { get; private set; }
     }
 
-    public class TouchPanelState { }
-    public class TouchCollection : TouchPanelState { }
-
     public static class TouchPanel
     {
         static readonly Queue<GestureSample> gestures = new Queue<GestureSample>();
 
         public static GestureType EnabledGestures { get; set; }
-        public static int DisplayWidth { get { return 480; } }
         public static bool IsGestureAvailable { get { return gestures.Count > 0; } }
         public static GestureSample ReadGesture() { return gestures.Dequeue(); }
-        public static TouchCollection GetState() { return new TouchCollection(); }
 
         internal static void Queue(GestureType type, Vector2 delta)
         {
