@@ -77,9 +77,8 @@ namespace text2
                 return;
             }
             sBookMarker = sa.Bookm[i];
-            double iii = sBookMarker;
             // A subscriber must be attached before a bookmark is tapped.
-            ScheduleOne(iii,0);
+            ScheduleOne(sBookMarker,0);
         }
         /// <summary>
         /// 删除所选定的标签

@@ -35,12 +35,7 @@ namespace text2
         /// <returns>编码类型</returns>
         public static Encoding GetEncoding(FileStream stream)
         {
-            Encoding CurEncoding = new Gb2312Encoding();
-
-            
-
-
-            return GetEncoding(stream, CurEncoding);
+            return GetEncoding(stream, new Gb2312Encoding());
         }
 
         /// <summary>
@@ -65,8 +60,7 @@ namespace text2
                 long origPos = stream.Position;
                 stream.Seek(0, SeekOrigin.Begin);
 
-                int nByte = stream.ReadByte();
-                byte1 = Convert.ToByte(nByte);
+                byte1 = Convert.ToByte(stream.ReadByte());
                 byte2 = Convert.ToByte(stream.ReadByte());
                 if (stream.Length >= 3)
                 {
@@ -95,8 +89,7 @@ namespace text2
                 byte[] bytes=new byte[100];
                 stream.Read(bytes,0,bytes.Length);
                 //判断字符串
-                bool b= isUTF8(bytes);
-                if (b == true)
+                if (isUTF8(bytes))
                 {
                     if (byte1 == 0xEF && byte2 == 0xBB && byte3 == 0xBF)
                     {

@@ -115,10 +115,9 @@ namespace text2
                                                     if (metadata.NodeType == XmlNodeType.Text)
                                                     {
 
-                                                        TextBlock l1 = new TextBlock { Text = metadata.Value, TextWrapping = TextWrapping.Wrap };
                                                         // sbook is a field, so text from each tap is added
                                                         // to what earlier taps left.
-                                                        sbook += l1.Text + '\n';
+                                                        sbook += metadata.Value + '\n';
                                                     }
                                                 }
                                             }

@@ -189,15 +189,12 @@ namespace text2
             {
                 bReadStyle = (bool)settings["shadowOrnone"];
             }
-            string Str = null;
             try
             {
-                Str = NavigationContext.QueryString["BookName_Start"];
-                App.sBookName = Str;
+                App.sBookName = NavigationContext.QueryString["BookName_Start"];
             }
             catch
             {
-                Str = null;
             }
 
             Event_Setting();
@@ -1558,8 +1555,7 @@ namespace text2
             {
                 //读取手势
                 GestureSample gs = TouchPanel.ReadGesture();
-                GestureType gestureType = gs.GestureType;
-                if (gestureType == GestureType.Flick)
+                if (gs.GestureType == GestureType.Flick)
                 {
                     GestureListener_Flick(sender, gs.Delta.X);
                 }
@@ -1616,8 +1612,7 @@ namespace text2
                                 spe = 0;
                                 try
                                 {
-                              WriteableBitmap bitmep=  PictureDecoder.DecodeJpeg(fsInput);
-                              lPicPath.Add(bitmep);
+                                    lPicPath.Add(PictureDecoder.DecodeJpeg(fsInput));
                                 }
                                 catch
                                 {
@@ -1640,8 +1635,7 @@ namespace text2
                                     // read and decoded as UTF-8.
                                     byte[] b1 = new byte[1048576];
                                     int r = fsInput.Read(b1, 0, b1.Length);
-                                    var str1 = Encoding.UTF8.GetString(b1, 0, r);
-                                    tstr = str1;
+                                    tstr = Encoding.UTF8.GetString(b1, 0, r);
                                 }
                                 // FormatXml lowercases tags and removes the default namespace. That is
                                 // what lets the element names "body", "img", "navpoint" and
@@ -1781,8 +1775,7 @@ namespace text2
                                 {
                                     byte[] b1 = new byte[1048576];
                                     int r = fsInput.Read(b1, 0, b1.Length);
-                                    var str1 = Encoding.UTF8.GetString(b1, 0, r);
-                                    tstr = str1;
+                                    tstr = Encoding.UTF8.GetString(b1, 0, r);
                                 }
                                 FormatXml(ref tstr);
                                 try
@@ -1949,8 +1942,7 @@ namespace text2
             Epop = new EpubMemu_Pop();
             popup.Child = Epop;
             this.Epop.Menu_list.ItemsSource = lCalog;
-            List<EpubSign> eplist1 = currSt.Ep_List;
-            this.Epop.BookSign_list.ItemsSource = eplist1;
+            this.Epop.BookSign_list.ItemsSource = currSt.Ep_List;
             this.Epop.BookSign_list.SelectedIndex = -1;
             this.Epop.Menu_list.SelectedIndex = -1;
             this.Epop.pivot1.Title = Path.GetFileNameWithoutExtension(App.sBookName);

@@ -313,16 +313,13 @@ namespace text2
             
             //绑定所有事件
             Event_Setting();
-            string bookname = null;
             try
             {
                 // A missing key throws and is caught; App.sBookName then keeps its earlier value.
-                bookname = NavigationContext.QueryString["BookName_Start"];
-                App.sBookName = bookname;
+                App.sBookName = NavigationContext.QueryString["BookName_Start"];
             }
             catch
             {
-                bookname = null;
             }
             //两种情况，一种是书中，另外一种是新书
             if (settings.Contains(App.sBookName))//如果之前有读过这本书

@@ -292,7 +292,6 @@ namespace text2
                                         bg_his_img.Source = null;//清除的 让其他的东西显示
                                         if (Path.GetExtension(App.LReadhiy[i].ToString()) == ".epub") // 图片还原
                                         {
-                                            IsolatedStorageFile i1 = this.i1;
                                             try
                                             {
                                                 // EPUB covers are stored as the book name plus
@@ -300,8 +299,7 @@ namespace text2
                                                 // back to the bundled placeholder image.
                                                 using (Stream fs = i1.OpenFile(App.LReadhiy[i].ToString() + "cover.jpg", FileMode.Open, FileAccess.Read))
                                                     {
-                                                        WriteableBitmap w = PictureDecoder.DecodeJpeg(fs);
-                                                        bg_his_img.Source = w;
+                                                        bg_his_img.Source = PictureDecoder.DecodeJpeg(fs);
                                                     }
 
                                             }
@@ -334,11 +332,10 @@ namespace text2
                                         Image img = new Image();
                                         img.Width = 127;
                                         img.Height = 127;
-                                        Brush whiteBrush = new SolidColorBrush(Colors.Gray);
                                         // The title is drawn onto the tile image at offset
                                         // (34,20). When a cover.jpg decodes, its Text is set to
                                         // null, so no title is drawn over a real cover.
-                                        TextBlock SladeLeft_01 = new TextBlock() { Text = h1.Title, TextWrapping = TextWrapping.Wrap, TextTrimming = TextTrimming.WordEllipsis, FontSize = 20, Foreground = whiteBrush, Height = 80, Width = 90 };
+                                        TextBlock SladeLeft_01 = new TextBlock() { Text = h1.Title, TextWrapping = TextWrapping.Wrap, TextTrimming = TextTrimming.WordEllipsis, FontSize = 20, Foreground = new SolidColorBrush(Colors.Gray), Height = 80, Width = 90 };
                                         img.Stretch = Stretch.UniformToFill;
                                         h1.Background = FirstHIS.Background;
                                         Thickness t = new Thickness();
@@ -351,12 +348,10 @@ namespace text2
 
                                         if (n == 200)
                                         {
-                                            Brush whiteBrush8 = new SolidColorBrush(Colors.Black);
-                                            h1.Foreground = whiteBrush8;
+                                            h1.Foreground = new SolidColorBrush(Colors.Black);
                                             h1.Background = FirstHIS.Background;
                                             if (Path.GetExtension(App.LReadhiy[i].ToString()) == ".epub") // 图片还原
                                             {
-                                                IsolatedStorageFile i1 = this.i1;
                                                 try
                                                 {
                                                     using (Stream fs = i1.OpenFile(App.LReadhiy[i].ToString() + "cover.jpg", FileMode.Open, FileAccess.Read))
@@ -397,7 +392,6 @@ namespace text2
 
                                                 if (Path.GetExtension(App.LReadhiy[i].ToString()) == ".epub") // 图片还原
                                                 {
-                                                    IsolatedStorageFile i1 = this.i1;
                                                     try
                                                     {
                                                         using (Stream fs = i1.OpenFile(App.LReadhiy[i].ToString() + "cover.jpg", FileMode.Open, FileAccess.Read))
@@ -428,12 +422,10 @@ namespace text2
                                         }
                                         else
                                         {
-                                            Brush whiteBrush8 = new SolidColorBrush(Colors.White);
-                                            h1.Foreground = whiteBrush8;
+                                            h1.Foreground = new SolidColorBrush(Colors.White);
                                             h1.Background = whites.Foreground;
                                             if (Path.GetExtension(App.LReadhiy[i].ToString()) == ".epub") // 图片还原
                                             {
-                                                IsolatedStorageFile i1 = this.i1;
                                                 try
                                                 {
                                                     using (Stream fs = i1.OpenFile(App.LReadhiy[i].ToString() + "cover.jpg", FileMode.Open, FileAccess.Read))
@@ -470,7 +462,6 @@ namespace text2
 
                                                 if (Path.GetExtension(App.LReadhiy[i].ToString()) == ".epub") // 图片还原
                                                 {
-                                                    IsolatedStorageFile i1 = this.i1;
                                                     try
                                                     {
                                                         using (Stream fs = i1.OpenFile(App.LReadhiy[i].ToString() + "cover.jpg", FileMode.Open, FileAccess.Read))
@@ -573,13 +564,12 @@ namespace text2
             }
             catch
             {
-                var ml = new SolidColorBrush(Colors.Black);
                 var myPrompt = new ToastPrompt
                 {
                     Title = "提示",
                     Message = "这本书籍已经创建在开始界面创建过了  呵呵 所以不能在创建了啊",
                     TextWrapping = TextWrapping.Wrap,
-                    Foreground = ml,
+                    Foreground = new SolidColorBrush(Colors.Black),
 
                 };
                 myPrompt.Show();
@@ -1019,13 +1009,12 @@ namespace text2
             }
             catch
             {
-                var ml = new SolidColorBrush(Colors.Black);
                 var myPrompt = new ToastPrompt
                 {
                     Title = "提示",
                     Message = "这本书籍已经创建在开始界面创建过了  呵呵 所以不能在创建了啊",
                     TextWrapping = TextWrapping.Wrap,
-                    Foreground = ml,
+                    Foreground = new SolidColorBrush(Colors.Black),
 
                 };
                 myPrompt.Show();
@@ -1069,13 +1058,12 @@ namespace text2
             }
             catch
             {
-                var ml = new SolidColorBrush(Colors.Black);
                 var myPrompt = new ToastPrompt
                 {
                     Title = "提示",
                     Message = "这本书籍已经创建在开始界面创建过了  呵呵 所以不能在创建了啊",
                     TextWrapping = TextWrapping.Wrap,
-                    Foreground = ml,
+                    Foreground = new SolidColorBrush(Colors.Black),
 
                 };
                 myPrompt.Show();
@@ -1085,21 +1073,18 @@ namespace text2
 
         private void Button_lost(object sender, RoutedEventArgs e)
         {
-            var ml = new SolidColorBrush(Colors.White);
-            ipconect.Foreground = ml;
+            ipconect.Foreground = new SolidColorBrush(Colors.White);
         }
 
         private void ipconect_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // Text turns black while the button is pressed and back to white when it loses focus.
-            var ml = new SolidColorBrush(Colors.Black);
-            ipconect.Foreground = ml;
+            ipconect.Foreground = new SolidColorBrush(Colors.Black);
         }
 
         private void ipconect_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            var ml = new SolidColorBrush(Colors.Black);
-            ipconect.Foreground = ml;
+            ipconect.Foreground = new SolidColorBrush(Colors.Black);
         }
 
         private void Bookfri_Click(object sender, RoutedEventArgs e)

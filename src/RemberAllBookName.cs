@@ -83,13 +83,10 @@ namespace text2
 
                             fileName = System.IO.Path.GetFileName(fileName);
 
-                            int ik = string.Compare(sfileName, fileName, StringComparison.OrdinalIgnoreCase);
-
-                            if (ik == 0)
+                            if (string.Compare(sfileName, fileName, StringComparison.OrdinalIgnoreCase) == 0)
                             {
-                                IsolatedStorageFile myIsolatedStorage = storage;
                                 string pic = EpubName + "cover.jpg";
-                                using (IsolatedStorageFileStream fileStream = myIsolatedStorage.CreateFile(pic))
+                                using (IsolatedStorageFileStream fileStream = storage.CreateFile(pic))
                                 {
                                     var data = new byte[s.Length];
                                     // One Read may return only part of the entry, so reading goes
@@ -123,8 +120,7 @@ namespace text2
 
                                         int iiline = s.Read(bytes, 0, bytes.Length);
 
-                                        string str2 = Encoding.UTF8.GetString(bytes, 0, iiline);
-                                        XML2 = str2;
+                                        XML2 = Encoding.UTF8.GetString(bytes, 0, iiline);
                                     }
                                     // FormatXml lowercases the tags, which is why every name test below
                                     // uses lowercase.

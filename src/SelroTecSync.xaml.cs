@@ -163,14 +163,14 @@ namespace text2
                        bitmapImage.UriSource = new Uri("/Images/2.png", UriKind.Relative);
                        this.imgBG.Source = bitmapImage;
                        this.btnConn.Content = "连接";
-                       Brush bru = this.btnConn.BorderBrush = this.btnConn.Foreground = new SolidColorBrush(Color.FromArgb(255, 170, 187, 203));
+                       this.btnConn.BorderBrush = this.btnConn.Foreground = new SolidColorBrush(Color.FromArgb(255, 170, 187, 203));
                        this.txtHost.Foreground = new SolidColorBrush(Color.FromArgb(255, 232, 242, 252));
                        break;
                    case 1:
                        bitmapImage.UriSource = new Uri("/Images/1.png", UriKind.Relative);
                        this.imgBG.Source = bitmapImage;
                        this.btnConn.Content = "连接中";
-                       Brush bru1 = this.btnConn.BorderBrush = this.btnConn.Foreground = new SolidColorBrush(Color.FromArgb(255, 59, 153, 225));
+                       this.btnConn.BorderBrush = this.btnConn.Foreground = new SolidColorBrush(Color.FromArgb(255, 59, 153, 225));
                        this.txtHost.Foreground = new SolidColorBrush(Color.FromArgb(255, 232, 242, 252));
                        break;
                    case 2:
@@ -181,7 +181,7 @@ namespace text2
                            this.imgBG.Source = bitmapImage;
                            GetInIp();
                            this.btnConn.Content = "连接";
-                           Brush bru03 = this.btnConn.BorderBrush = this.btnConn.Foreground = new SolidColorBrush(Color.FromArgb(255, 170, 187, 203));
+                           this.btnConn.BorderBrush = this.btnConn.Foreground = new SolidColorBrush(Color.FromArgb(255, 170, 187, 203));
                            this.txtHost.Foreground = new SolidColorBrush(Color.FromArgb(255, 59, 153, 225));
                        }
                        else 
@@ -189,14 +189,14 @@ namespace text2
                            bitmapImage.UriSource = new Uri("/Images/1.png", UriKind.Relative);
                            this.imgBG.Source = bitmapImage;
                            this.btnConn.Content = "连接";
-                           Brush bru02 = this.btnConn.BorderBrush = this.btnConn.Foreground = new SolidColorBrush(Color.FromArgb(255, 59, 153, 225));
+                           this.btnConn.BorderBrush = this.btnConn.Foreground = new SolidColorBrush(Color.FromArgb(255, 59, 153, 225));
                            this.txtHost.Foreground = new SolidColorBrush(Color.FromArgb(255, 232, 242, 252));
                        }
                        break;
                    case 3:
                        bitmapImage.UriSource = new Uri("/Images/1.png", UriKind.Relative);
                        this.imgBG.Source = bitmapImage;
-                       Brush bru3 = this.btnConn.BorderBrush = this.btnConn.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 153, 0));
+                       this.btnConn.BorderBrush = this.btnConn.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 153, 0));
                        this.btnConn.Content = "连接成功";
                        this.txtHost.Foreground = new SolidColorBrush(Color.FromArgb(255, 232, 242, 252));
                        break;
@@ -204,7 +204,7 @@ namespace text2
                        bitmapImage.UriSource = new Uri("/Images/2.png", UriKind.Relative);
                        this.imgBG.Source = bitmapImage;
                        this.btnConn.Content = "连接";
-                       Brush bru1_ = this.btnConn.BorderBrush = this.btnConn.Foreground = new SolidColorBrush(Color.FromArgb(255, 170, 187, 203));
+                       this.btnConn.BorderBrush = this.btnConn.Foreground = new SolidColorBrush(Color.FromArgb(255, 170, 187, 203));
                        this.txtHost.Foreground = new SolidColorBrush(Color.FromArgb(255, 232, 242, 252));
                        break;
                }
@@ -446,8 +446,7 @@ namespace text2
                 int start=responseStr.IndexOf("[") + 1;
                 int end=responseStr.IndexOf("]");
 
-                string result = responseStr.Substring(start, end - start);
-                string ip = result;
+                string ip = responseStr.Substring(start, end - start);
                   Deployment.Current.Dispatcher.BeginInvoke(() =>
                 { action(ip); });
             }, null);

@@ -221,19 +221,18 @@ namespace text2
                             }
                             else
                             {
-                                var bb = e.BytesTransferred;
                                 if (System.Text.Encoding.Unicode.GetString(e.Buffer, e.BytesTransferred - 4, 4) == "躀蛗")
                                 {
-                                    Buffer.BlockCopy(e.Buffer, 0, tempData, tempLength, bb - 4);
-                                    tempLength += bb - 4;
+                                    Buffer.BlockCopy(e.Buffer, 0, tempData, tempLength, e.BytesTransferred - 4);
+                                    tempLength += e.BytesTransferred - 4;
                                     showInfo("\"" + fileName + "\"正在传送... " + (((double)tempLength / fileSize) * 100.00).ToString("0.00") + "%", ((double)tempLength / fileSize) * 100.00);
                                     showInfo("\"" + fileName + "\"正在传送... " + "100%", ((double)tempLength / fileSize) * 100.00);
                                     WriteFile(fileName);
                                 }
                                 else if (System.Text.Encoding.Unicode.GetString(e.Buffer, e.BytesTransferred - 4, 4) == "纙枫")
                                 {
-                                    Buffer.BlockCopy(e.Buffer, 0, tempData, tempLength, bb - 4);
-                                    tempLength += bb - 4;
+                                    Buffer.BlockCopy(e.Buffer, 0, tempData, tempLength, e.BytesTransferred - 4);
+                                    tempLength += e.BytesTransferred - 4;
                                     showInfo("\"" + fileName + "\"正在传送... " + (((double)tempLength / fileSize) * 100.00).ToString("0.00") + "%", ((double)tempLength / fileSize) * 100.00);
                                     showInfo("\"" + fileName + "\"正在传送... " + "100%", ((double)tempLength / fileSize) * 100.00);
                                     WriteFile(fileName, true);
@@ -241,8 +240,8 @@ namespace text2
 
                                 else
                                 {
-                                    Buffer.BlockCopy(e.Buffer, 0, tempData, tempLength, bb);
-                                    tempLength += bb;
+                                    Buffer.BlockCopy(e.Buffer, 0, tempData, tempLength, e.BytesTransferred);
+                                    tempLength += e.BytesTransferred;
                                     showInfo("\"" + fileName + "\"正在传送... " + (((double)tempLength / fileSize) * 100.00).ToString("0.00") + "%", ((double)tempLength / fileSize) * 100.00);
                                 }
                             }

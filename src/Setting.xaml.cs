@@ -69,8 +69,7 @@ namespace text2
             if (line == null)
                 return;
 
-            double d1 = line.Value;
-            line_h(d1);
+            line_h(line.Value);
         }
 
         Image i1 = null;

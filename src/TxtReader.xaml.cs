@@ -180,17 +180,14 @@ namespace text2
                 bReadStyle = (bool)settings["shadowOrnone"];
             }
             long Position=0;
-            string bookname;
             try
             {
                 // The indexer throws when the key is missing, which leaves the book name from the
                 // earlier visit.
-                bookname = this.NavigationContext.QueryString["BookName_Start"];
-                App.sBookName = bookname;
+                App.sBookName = this.NavigationContext.QueryString["BookName_Start"];
             }
             catch
             {
-                bookname = null;
             }
 
             #endregion
@@ -1422,8 +1419,7 @@ namespace text2
             while (TouchPanel.IsGestureAvailable)
             {
                 GestureSample g = TouchPanel.ReadGesture();
-                GestureType g1 = g.GestureType;
-                if (g1 == GestureType.Flick)
+                if (g.GestureType == GestureType.Flick)
                 {
                     GestureListener_Flick(sender, g.Delta.X);
                 }
