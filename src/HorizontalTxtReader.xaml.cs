@@ -711,7 +711,7 @@ namespace text2
                 // Length1 follows the byte length of each character so that line offsets stay in
                 // file bytes. UTF-16 is 2 bytes per character. UTF-8 counts 1 byte for ASCII and 3
                 // for anything else, which matches CJK text. GBK counts 1 or 2.
-                if (E1 == EEncoding.BigUnicode || E1 == 0)//确定都是2个字节的时候，每读一个字节Length1加2
+                if (E1 == EEncoding.BigUnicode || E1 == EEncoding.Unicode)//确定都是2个字节的时候，每读一个字节Length1加2
                 {
                     Length1 += 2;
                 }
@@ -838,7 +838,7 @@ namespace text2
                                 // next offset lands past it.
                                 b += 1;
                                 #region 增加偏移量
-                                if (E1 == EEncoding.BigUnicode || E1 == 0)
+                                if (E1 == EEncoding.BigUnicode || E1 == EEncoding.Unicode)
                                 {
                                     Length1 += 2;
                                 }
@@ -887,7 +887,7 @@ namespace text2
                             // line.
                             if (Linewidth != 449)
                             {
-                                if (E1 == EEncoding.BigUnicode || E1 == 0)
+                                if (E1 == EEncoding.BigUnicode || E1 == EEncoding.Unicode)
                                 {
                                     Length1 -= 2;
                                 }
