@@ -40,16 +40,15 @@ namespace text2
             HubTile h1 = new HubTile();
             h1.Title = "商海沉浮";
             h1.Message = "这本的编码是unicode";
-            Brush b;b=new SolidColorBrush(Colors.DarkGray);
+            Brush b = new SolidColorBrush(Colors.DarkGray);
             h1.Background = b;
-           Thickness p;p=new Thickness();
+           Thickness p = new Thickness();
            p.Left=-300;
             p.Top=-300;
             h1.Margin = p;
             grid1.Children.Add(h1);
-            BitmapImage bi;
-            bi = new BitmapImage(new Uri("StaticImage/12.jpg", UriKind.Relative));
-            h1.Source = bi; ;
+            BitmapImage bi = new BitmapImage(new Uri("StaticImage/12.jpg", UriKind.Relative));
+            h1.Source = bi;
             h1.MouseLeftButtonDown+=new MouseButtonEventHandler(h1_MouseLeftButtonDown);
             h1.MouseLeftButtonUp+=new MouseButtonEventHandler(h1_MouseLeftButtonUp);
             HubTile h2 = new HubTile();
@@ -96,7 +95,7 @@ namespace text2
         {
             HubTile h1 = grid1.Children[0] as HubTile;
             
-           Thickness p;p=new Thickness();
+           Thickness p = new Thickness();
             p.Left=310;
             p.Top=-290;
             h1.Margin = p;
@@ -112,7 +111,7 @@ namespace text2
         private void h1_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             HubTile h1 = grid1.Children[0] as HubTile;
-            Thickness p;p=new Thickness();
+            Thickness p = new Thickness();
             p.Left=-300;
             p.Top=-300;
             h1.Margin = p;
@@ -123,7 +122,7 @@ namespace text2
         private void h1_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             HubTile h1 = grid1.Children[0] as HubTile;
-            Thickness p; p = new Thickness();
+            Thickness p = new Thickness();
             p.Left = -290;
             p.Top = -290;
             h1.Margin = p;

@@ -134,11 +134,9 @@ namespace text2
             // Covers load one at a time: each completion starts the next, and n1 is the shared
             // cursor into the page.
             Uri u1 = new Uri("http://a.cdn123.net/img/b/" + b1d.result[0].thumb);
-            WebClient w;
-            WebHeaderCollection w1;
-            w = new WebClient();
+            WebClient w = new WebClient();
 
-            w1 = new WebHeaderCollection();
+            WebHeaderCollection w1 = new WebHeaderCollection();
             w1[HttpRequestHeader.UserAgent] = "YOUR_APP_ID";
 
             w.Headers = w1;
@@ -172,11 +170,9 @@ namespace text2
                 return;
             }
             Uri u11 = new Uri("http://a.cdn123.net/img/b/" + b1d.result[n1].thumb);
-            WebClient w;
-            WebHeaderCollection w1;
-            w = new WebClient();
+            WebClient w = new WebClient();
 
-            w1 = new WebHeaderCollection();
+            WebHeaderCollection w1 = new WebHeaderCollection();
             w1[HttpRequestHeader.UserAgent] = "YOUR_APP_ID";
 
             w.Headers = w1;
@@ -270,11 +266,9 @@ namespace text2
             // n1 is 0 here, since each cover chain resets it when done and close keeps a new page
             // from starting earlier.
             Uri u1 = new Uri("http://a.cdn123.net/img/b/" + hb1d.result[n1].thumb);
-            WebClient w;
-            WebHeaderCollection w1;
-            w = new WebClient();
+            WebClient w = new WebClient();
 
-            w1 = new WebHeaderCollection();
+            WebHeaderCollection w1 = new WebHeaderCollection();
             w1[HttpRequestHeader.UserAgent] = "YOUR_APP_ID";
 
             w.Headers = w1;
@@ -304,11 +298,9 @@ namespace text2
             }
             {
                 Uri u11 = new Uri("http://a.cdn123.net/img/b/" + b1d1.result[n1].thumb);
-                WebClient w;
-                WebHeaderCollection w1;
-                w = new WebClient();
+                WebClient w = new WebClient();
 
-                w1 = new WebHeaderCollection();
+                WebHeaderCollection w1 = new WebHeaderCollection();
                 w1[HttpRequestHeader.UserAgent] = "YOUR_APP_ID";
 
                 w.Headers = w1;

@@ -91,8 +91,7 @@ namespace text2
                         {
                             if (theEntry != null)
                             {
-                                string fileName = theEntry.Name;
-                                fileName = System.IO.Path.GetFileName(fileName);
+                                string fileName = System.IO.Path.GetFileName(theEntry.Name);
                                 if (fileName == "fb.opf")
                                 {
                                     // The reader over the zip stream sees only the current entry's

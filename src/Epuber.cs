@@ -1386,7 +1386,6 @@ namespace text2
         }
         void Event_BookMarker()
         {
-            PopBookMarker = null;
             PopBookMarker = new Popup();
             this.BMer = new BookMarker();
             PopBookMarker.Child = this.BMer;
@@ -1604,8 +1603,7 @@ namespace text2
                     {
                         if (ze != null)
                         {
-                            string sFilename = ze.Name;
-                            sFilename = Path.GetFileName(sFilename);
+                            string sFilename = Path.GetFileName(ze.Name);
                             int i = string.Compare(sFileName, sFilename, StringComparison.CurrentCultureIgnoreCase);
                             if (spe == 1 && i == 0)
                             {

@@ -796,7 +796,7 @@ namespace text2
                             if (b > 2 && (s1[b - 1].ToString() == "\n" || s1[b - 2].ToString() == "\n"))
                             {
                                 //缩进
-                                str2 = ("  ");
+                                str2 = "  ";
                                 if (s1[b - 1].ToString() != "\r" && s1[b + 1].ToString() != "\r")
                                 {
                                     kid = b + 1;
@@ -846,7 +846,7 @@ namespace text2
                                 {
                                     if (s1[b] < 127)
                                     {
-                                        Length1 += 1; ;
+                                        Length1 += 1;
                                     }
                                     else
                                     {
@@ -871,7 +871,7 @@ namespace text2
                                 if (s1[b].ToString() == "\n")
                                 {
                                     //缩进
-                                    str2 = ("  ");
+                                    str2 = "  ";
                                     kid = b + 1;
                                 }
                             }
@@ -1213,7 +1213,6 @@ namespace text2
         /// </summary>
         private void Event_BookMarker()
         {
-            PopBookMarker = null;
             PopBookMarker = new Popup();
             BMer = new BookMarker();
             PopBookMarker.Child = BMer;

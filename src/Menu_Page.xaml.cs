@@ -271,12 +271,12 @@ namespace text2
 
                                 // Entries with no saved progress record under their name are
                                 // skipped and take no grid slot.
-                                if (setting.Contains(App.LReadhiy[i].ToString()))
+                                if (setting.Contains(App.LReadhiy[i]))
                                 {
-                                    save = (SaveSchedult)setting[App.LReadhiy[i].ToString()];
+                                    save = (SaveSchedult)setting[App.LReadhiy[i]];
 
-                                    string Bookname = App.LReadhiy[i].ToString();
-                                    int aa = App.LReadhiy.IndexOf(App.LReadhiy[i].ToString());
+                                    string Bookname = App.LReadhiy[i];
+                                    int aa = App.LReadhiy.IndexOf(App.LReadhiy[i]);
                                     // IndexOf returns the first match, so the entry at position 0
                                     // fills the fixed FirstHIS card instead of getting a tile, and
                                     // it does not advance n or m.
@@ -290,14 +290,14 @@ namespace text2
                                         per.Text = save.SSchedule;
 
                                         bg_his_img.Source = null;//清除的 让其他的东西显示
-                                        if (Path.GetExtension(App.LReadhiy[i].ToString()) == ".epub") // 图片还原
+                                        if (Path.GetExtension(App.LReadhiy[i]) == ".epub") // 图片还原
                                         {
                                             try
                                             {
                                                 // EPUB covers are stored as the book name plus
                                                 // "cover.jpg". A missing or undecodable file falls
                                                 // back to the bundled placeholder image.
-                                                using (Stream fs = i1.OpenFile(App.LReadhiy[i].ToString() + "cover.jpg", FileMode.Open, FileAccess.Read))
+                                                using (Stream fs = i1.OpenFile(App.LReadhiy[i] + "cover.jpg", FileMode.Open, FileAccess.Read))
                                                     {
                                                         bg_his_img.Source = PictureDecoder.DecodeJpeg(fs);
                                                     }
@@ -350,11 +350,11 @@ namespace text2
                                         {
                                             h1.Foreground = new SolidColorBrush(Colors.Black);
                                             h1.Background = FirstHIS.Background;
-                                            if (Path.GetExtension(App.LReadhiy[i].ToString()) == ".epub") // 图片还原
+                                            if (Path.GetExtension(App.LReadhiy[i]) == ".epub") // 图片还原
                                             {
                                                 try
                                                 {
-                                                    using (Stream fs = i1.OpenFile(App.LReadhiy[i].ToString() + "cover.jpg", FileMode.Open, FileAccess.Read))
+                                                    using (Stream fs = i1.OpenFile(App.LReadhiy[i] + "cover.jpg", FileMode.Open, FileAccess.Read))
                                                     {
                                                         img.Source = PictureDecoder.DecodeJpeg(fs);
                                                         SladeLeft_01.Text = null;
@@ -390,11 +390,11 @@ namespace text2
                                                 h1.Foreground = new SolidColorBrush(Colors.White);
 
 
-                                                if (Path.GetExtension(App.LReadhiy[i].ToString()) == ".epub") // 图片还原
+                                                if (Path.GetExtension(App.LReadhiy[i]) == ".epub") // 图片还原
                                                 {
                                                     try
                                                     {
-                                                        using (Stream fs = i1.OpenFile(App.LReadhiy[i].ToString() + "cover.jpg", FileMode.Open, FileAccess.Read))
+                                                        using (Stream fs = i1.OpenFile(App.LReadhiy[i] + "cover.jpg", FileMode.Open, FileAccess.Read))
                                                         {
                                                             img.Source = PictureDecoder.DecodeJpeg(fs);
                                                             SladeLeft_01.Text = null;
@@ -424,11 +424,11 @@ namespace text2
                                         {
                                             h1.Foreground = new SolidColorBrush(Colors.White);
                                             h1.Background = whites.Foreground;
-                                            if (Path.GetExtension(App.LReadhiy[i].ToString()) == ".epub") // 图片还原
+                                            if (Path.GetExtension(App.LReadhiy[i]) == ".epub") // 图片还原
                                             {
                                                 try
                                                 {
-                                                    using (Stream fs = i1.OpenFile(App.LReadhiy[i].ToString() + "cover.jpg", FileMode.Open, FileAccess.Read))
+                                                    using (Stream fs = i1.OpenFile(App.LReadhiy[i] + "cover.jpg", FileMode.Open, FileAccess.Read))
                                                     {
                                                         img.Source = PictureDecoder.DecodeJpeg(fs);
                                                         SladeLeft_01.Text = null;
@@ -460,11 +460,11 @@ namespace text2
                                                 h1.Background = FirstHIS.Background;
                                                 h1.Foreground = new SolidColorBrush(Colors.Black);
 
-                                                if (Path.GetExtension(App.LReadhiy[i].ToString()) == ".epub") // 图片还原
+                                                if (Path.GetExtension(App.LReadhiy[i]) == ".epub") // 图片还原
                                                 {
                                                     try
                                                     {
-                                                        using (Stream fs = i1.OpenFile(App.LReadhiy[i].ToString() + "cover.jpg", FileMode.Open, FileAccess.Read))
+                                                        using (Stream fs = i1.OpenFile(App.LReadhiy[i] + "cover.jpg", FileMode.Open, FileAccess.Read))
                                                         {
                                                             img.Source = PictureDecoder.DecodeJpeg(fs);
                                                             SladeLeft_01.Text = null;
@@ -660,14 +660,7 @@ namespace text2
 
                         LocationBookList Locatl = new LocationBookList() { Name = name, Time = "[" + (i.Time) + "]", Size = "[" + (i.Size) + "]", Name1 = (name2) };//决定编号显示方式
                         Locatl.sType = texgLatter;
-                        if (i.BookType_Epub)
-                        {
-                            Locatl.Source = b2;
-                        }
-                        else
-                        {
-                            Locatl.Source = b2;
-                        }
+                        Locatl.Source = b2;
                         lo.Add(Locatl);
                     }
                     LocationBooklistBox1.ItemsSource = lo;
@@ -711,7 +704,7 @@ namespace text2
         /// </summary>
         private void item_Click(object sender, RoutedEventArgs e)
         {
-            string bookname = (h1.Title).ToString();
+            string bookname = h1.Title;
             int a1 = App.LReadhiy.IndexOf(bookname);
             if (a1 != -1)
             {

@@ -79,9 +79,7 @@ namespace text2
                     {
                         if (theEntry != null)
                         {
-                            string fileName = theEntry.Name;
-
-                            fileName = System.IO.Path.GetFileName(fileName);
+                            string fileName = System.IO.Path.GetFileName(theEntry.Name);
 
                             if (string.Compare(sfileName, fileName, StringComparison.OrdinalIgnoreCase) == 0)
                             {

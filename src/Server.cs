@@ -169,10 +169,7 @@ namespace text2
                                         }
                                         myIsolatedStorage.Dispose();
                                         Send(fileName + "能够发送");
-                                        if (int.TryParse(text.Substring(text.IndexOf('/') + 1), out fileSize))
-                                        {
-                                            fileSize = Convert.ToInt32(text.Substring(text.IndexOf('/') + 1));
-                                        }
+                                        int.TryParse(text.Substring(text.IndexOf('/') + 1), out fileSize);
                                         // The data and its four-byte end marker must fit.
                                         if (fileSize + 4 > tempData.Length)
                                         {

@@ -290,41 +290,40 @@ namespace text2
             }
             double d1 = 0;
 
-            // IsChecked is bool?, and == true already excludes null.
-            if (radioButton6.IsChecked == true && radioButton6.IsChecked != null)
+            if (radioButton6.IsChecked == true)
             {
 
                 font(d1 = double.Parse(radioButton6.Content.ToString()));
             }
 
-            if (radioButton7.IsChecked == true && radioButton7.IsChecked != null)
+            if (radioButton7.IsChecked == true)
             {
 
                 font(d1 = double.Parse(radioButton7.Content.ToString()));
             }
 
-            if (radioButton8.IsChecked == true && radioButton8.IsChecked != null)
+            if (radioButton8.IsChecked == true)
             {
 
                 font(d1 = double.Parse(radioButton8.Content.ToString()));
             }
 
-            if (radioButton9.IsChecked == true && radioButton9.IsChecked != null)
+            if (radioButton9.IsChecked == true)
             {
 
                 font(d1 = double.Parse(radioButton9.Content.ToString()));
             }
-            if (radioButton10.IsChecked == true && radioButton10.IsChecked !=null)
+            if (radioButton10.IsChecked == true)
             {
 
                 font(d1 = double.Parse(radioButton10.Content.ToString()));
             }
-            if (radioButton12.IsChecked == true && radioButton12.IsChecked != null)
+            if (radioButton12.IsChecked == true)
             {
 
                 font(d1 = double.Parse(radioButton12.Content.ToString()));
             }
-            if (radioButton11.IsChecked == true && radioButton11.IsChecked != null)
+            if (radioButton11.IsChecked == true)
             {
 
                 font(d1 = double.Parse(radioButton11.Content.ToString()));
@@ -355,7 +354,7 @@ namespace text2
 
 
             bool s1;
-            if (checkBox1.IsChecked == true && checkBox1.IsChecked != null)
+            if (checkBox1.IsChecked == true)
             {
                 s1 = true;
             }

@@ -433,7 +433,6 @@ namespace text2
             // is laid out, and then filling starts from its end.
             if (i == 0)
             {
-                i = 0;
                 lstring.Clear();
                 loffset.Clear();
                 long l1 = -1;
@@ -523,7 +522,7 @@ namespace text2
                     }
                 // The first row of every page fixes DPagestartOffset. That offset is saved as
                 // reading progress and as bookmarks.
-                if (j == 0 && j == 0)
+                if (j == 0)
                 {
                     DPagestartOffset = loffset[i];
                     DSchedule = Schedule(DPagestartOffset);
@@ -815,8 +814,7 @@ namespace text2
             int j = 0;
             int l2 = 0;
 
-            long readposition = 0;
-            readposition = this.is4.Position;
+            long readposition = this.is4.Position;
             loffset.Add(readposition);
             for (; ; )
             {
@@ -1284,7 +1282,6 @@ namespace text2
         }
         private void Event_BookMarker()
         {
-            PopBookMarker = null;
             PopBookMarker = new Popup();
             BMer = new BookMarker();
             PopBookMarker.Child = BMer;
