@@ -1261,35 +1261,21 @@ namespace text2
         private void UnderlineEvent(bool b1)//下划线
         {
             setS.Underline = b1;
-            if (b1 == true)
+            // Switching the underline off clears it from the same lines.
+            TextDecorationCollection decoration = b1 ? TextDecorations.Underline : null;
+            // When there are more children than nlineCount, the start index skips the leading
+            // extra children, which are the pictures inserted at index 0.
+            for (int i = (two.Children.Count == nlineCount ? 0 : two.Children.Count - nlineCount); i < two.Children.Count; i++)
             {
-                // When there are more children than nlineCount, the start index skips the leading
-                // extra children, which are the pictures inserted at index 0.
-                for (int i = (two.Children.Count == nlineCount ? 0 : two.Children.Count - nlineCount); i < two.Children.Count; i++)
-                {
-                    TextBlock t = two.Children[i] as TextBlock;
-                    t.TextDecorations = TextDecorations.Underline;
+                TextBlock t = two.Children[i] as TextBlock;
+                t.TextDecorations = decoration;
 
-                }
-                for (int i = (one.Children.Count == nlineCount ? 0 : one.Children.Count - nlineCount); i < one.Children.Count; i++)
-                {
-                    TextBlock t = one.Children[i] as TextBlock;
-                    t.TextDecorations = TextDecorations.Underline;
-
-                }
             }
-            else
+            for (int i = (one.Children.Count == nlineCount ? 0 : one.Children.Count - nlineCount); i < one.Children.Count; i++)
             {
-                for (int i = (two.Children.Count == nlineCount ? 0 : two.Children.Count - nlineCount); i < two.Children.Count; i++)
-                {
-                    TextBlock t = two.Children[i] as TextBlock;
-                    t.TextDecorations = null;
-                }
-                for (int i = (one.Children.Count == nlineCount ? 0 : one.Children.Count - nlineCount); i < one.Children.Count; i++)
-                {
-                    TextBlock t = one.Children[i] as TextBlock;
-                    t.TextDecorations = null;
-                }
+                TextBlock t = one.Children[i] as TextBlock;
+                t.TextDecorations = decoration;
+
             }
         }
         private void FontColor(Color c1)//字体颜色
